@@ -1,0 +1,9 @@
+namespace TorroRen.CMS.Authorization
+{
+    public interface ICmsIdentityStorageService
+    {
+        void Save(CmsIdentity cmsIdentity);
+
+        CmsIdentity Load();
+    }
+}

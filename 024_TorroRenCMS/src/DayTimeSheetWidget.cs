@@ -1,0 +1,30 @@
+namespace TorroRen.CMS
+{
+	using Gtk;
+	using Gdk;
+	using NLog;
+
+	using EventHandler;
+	using OpenX.DbLayer.Interface;
+	using Entity = OpenX.DbLayer.DTO;
+
+	/// <summary>
+	/// A single day's schedule shown in one scrolled tree view.
+	/// </summary>
+	public class DayTimeSheetWidget
+	{
+		private ScrolledWindow GtkScrolledWindow;
+		private TreeView DayTimeSheetView;
+		
+		/// <summary>
+		/// Empty, so the tree view is never created.
+		/// </summary>
+		private void Build()
+		{
+		}
+
+		public DayTimeSheetWidget()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace TorroRen.CMS.Filters { 
+    class AllFilter : IFilter {
+		/// <summary>
+		/// Accepts every node.
+		/// </summary>
+		public bool Filter(PointTreeNode node) {
+			return true;
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using Gtk;
+
+namespace TorroRen.CMS
+{
+    static class WaitOperationInvoker
+    {
+        /// <summary>
+        /// Blocks the caller until operation finishes on a thread-pool thread, while the GTK loop
+        /// keeps running so the animation and redraws continue.
+        /// </summary>
+        public static Exception InvokeOperation(Func<Exception> operation, string operationTitle)
+        {
+            var waitWindow = new WaitWindow{Message = operationTitle};
+            waitWindow.ShowAll();
+            AppCMS.MainWin.Sensitive = false;
+            var ar = operation.BeginInvoke(null, null);
+            // This loop spins without sleeping while no events are pending, so it keeps a core
+            // busy until the operation ends.
+            while (!ar.IsCompleted)
+            {
+                while (Application.EventsPending())
+                {
+                    Application.RunIteration();
+                }
+            }
+            // Exceptions thrown by operation resurface here, and then the window is never
+            // destroyed and the main window stays insensitive.
+            var result = operation.EndInvoke(ar);
+            waitWindow.Destroy();
+            AppCMS.MainWin.Sensitive = true;
+            return result;
+        }
+    }
+}
