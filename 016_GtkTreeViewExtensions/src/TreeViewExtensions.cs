@@ -59,7 +59,7 @@ namespace Gtk.TreeViewExtensions {
 
             // Indicators on every column are cleared before sorting, so only the clicked column
             // shows one afterwards.
-            column.Clicked += delegate(Object o, EventArgs e) {
+            column.Clicked += delegate(object o, EventArgs e) {
                 foreach (var i in tree.Columns) {
                     i.SortIndicator = false;
                 }
@@ -81,7 +81,7 @@ namespace Gtk.TreeViewExtensions {
         /// </summary>
         public static void AppendTextColumn(
             this TreeView tree, TreeSortable store,
-            string name, CellLayoutDataFunc func, int sortColumnId) {
+            string name, CellLayoutDataFunc func, int sortColumnId = 0) {
             var column = new TreeViewColumn() {
                 Title = name,
                 Sizing = TreeViewColumnSizing.Autosize, Resizable=true, MinWidth=50
@@ -93,7 +93,7 @@ namespace Gtk.TreeViewExtensions {
             // of the column to be ordered
             column.SortColumnId = sortColumnId;
 
-            column.Clicked += delegate(Object o, EventArgs e) {
+            column.Clicked += delegate(object o, EventArgs e) {
                 // hide all the columns sortIndicators
                 foreach (var i in tree.Columns) {
                     i.SortIndicator = false;
@@ -121,7 +121,7 @@ namespace Gtk.TreeViewExtensions {
             // of the column to be ordered
             column.SortColumnId = columnData.Index;
 
-            column.Clicked += delegate(Object o, EventArgs e) {
+            column.Clicked += delegate(object o, EventArgs e) {
                 // hide all the columns sortIndicators
                 foreach (var i in tree.Columns) {
                     i.SortIndicator = false;
