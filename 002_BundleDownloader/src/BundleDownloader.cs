@@ -126,8 +126,8 @@ namespace BundleDownloader
         Uri trackUri = new Uri(_baseUri, track.URN);
 
         // GetFileName drops any directory part of the track name, so the file is always written
-        // into the download directory.
-        var trackFilename = Path.GetFileName(track.TrackName);
+        // into the download directory. A design without a name (a local file) is named after its URN.
+        var trackFilename = Path.GetFileName(string.IsNullOrEmpty(track.TrackName) ? track.URN : track.TrackName);
         foreach (char c in Path.GetInvalidFileNameChars())
         {
           trackFilename = trackFilename.Replace(c.ToString(), string.Empty);
@@ -147,6 +147,10 @@ namespace BundleDownloader
         // Only one WebClient is shared, so waiting here keeps one download in flight at a time; a
         // second DownloadFileAsync on a busy client would throw.
         WaitHandle.WaitAny(new[] { trackDownloadHandle, _cancelHandle });
+
+        // A skipped track (404) leaves the empty file the download created; it is removed.
+        if (File.Exists(trackPath) && new FileInfo(trackPath).Length == 0)
+          File.Delete(trackPath);
 
         // A zero timeout only polls: the loop stops after a cancel, a user Stop or a fatal error,
         // but not after a 404, which leaves the event unset and moves on to the next track.

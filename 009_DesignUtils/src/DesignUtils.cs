@@ -155,7 +155,8 @@ namespace DesignUtils
                 BundleOrder = 0,
                 Checksum = hashMd5,
                 DesignID = Guid.NewGuid(),
-                URN = urn
+                URN = urn,
+                TrackName = Path.GetFileName(file.LocalPath)
             };
             try
             {
