@@ -11,7 +11,7 @@ using System.Threading;
 using Common.Logging;
 using DbLayer.DTO;
 using DbLayer.Interface;
-using ImageExtensions;
+using BundleSettings;
 using MySql.Data.MySqlClient;
 
 namespace CMSMySQLLayer
@@ -81,6 +81,12 @@ namespace CMSMySQLLayer
 
 		private const string sqlInsert = @"INSERT INTO Bundles (BundleID, Name, IsReel, Shuffle, Video, Archived, Public, Shared, BasePlaylistID) 
 		VALUES (@bundleID, @name, @reel, @shuffle, @video, @archived, @public, @shared, @BasePlaylistID)";
+
+		/// <summary>
+		/// The settings row a new playlist or reel needs for its settings dialog; no trigger makes it
+		/// after version 49.
+		/// </summary>
+		private const string sqlInsertDefaultSettings = @"INSERT IGNORE INTO bundle_settings (SettingsID, BundleID) VALUES (UUID(), @BundleID)";
 
 		private const string sqlDeleteBundle = @"DELETE FROM Bundles WHERE BundleID=@bundleID";
 
@@ -407,7 +413,8 @@ LIMIT 1000";
 		}
 
 		/// <summary>
-		/// Creates a base playlist or reel with every flag off and a NULL BasePlaylistID.
+		/// Creates a base playlist or reel with every flag off and a NULL BasePlaylistID, and its
+		/// default settings row.
 		/// </summary>
 		public void Insert(Guid bundleId, string name, bool isReel)
 		{
@@ -425,6 +432,12 @@ LIMIT 1000";
 					Database.AddParam(dbc, "@Public", "0");
 					Database.AddParam(dbc, "@Shared", "0");
 					Database.AddParam(dbc, "@BasePlaylistID", null);
+					TryExecuteNonQuery(dbc);
+				}
+				using (var dbc = dbconn.CreateCommand())
+				{
+					dbc.CommandText = sqlInsertDefaultSettings;
+					Database.AddParam(dbc, "@BundleID", bundleId.ToString());
 					TryExecuteNonQuery(dbc);
 				}
 			}

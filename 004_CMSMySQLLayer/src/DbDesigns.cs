@@ -33,19 +33,19 @@ namespace CMSMySQLLayer
 
         /// <summary>
         /// Grouping by DesignID returns one row per design even when it sits in several bundles of
-        /// the player. ANY_VALUE picks any one bundle, URN, checksum and name, and MAX takes the
+        /// the player. MIN picks one bundle, URN, checksum and name (MariaDB has no ANY_VALUE), and MAX takes the
         /// highest order, duration, shuffle flag and addition time. URNs banned for this player, or
         /// for the player's whole client, are left out.
         /// </summary>
         private const string sqlSelectAllDesignsByPlayer = "SELECT " +
                                                                   "`CoreDesigns`.`DesignID`, " +
-                                                                  "ANY_VALUE(`CoreDesigns`.`BundleID`) as BundleID, " + // мы же группируем по DesignID
+                                                                  "MIN(`CoreDesigns`.`BundleID`) as BundleID, " + // мы же группируем по DesignID
                                                                   "MAX(BundleOrder) as BundleOrder, " + // считаем что порядок одинаковый в разных бандлах с одинаковым DesignID
-                                                                  "ANY_VALUE(`CoreDesigns`.URN) as URN, " + // мы же группируем по DesignID
+                                                                  "MIN(`CoreDesigns`.URN) as URN, " + // мы же группируем по DesignID
                                                                   "MAX(DurationMs) as DurationMs, " + // в идеале тут должны быть одинаковые
-                                                                  "ANY_VALUE(Checksum) as Checksum, " +// мы же группируем по DesignID
+                                                                  "MIN(Checksum) as Checksum, " +// мы же группируем по DesignID
                                                                   "MAX(Shuffle) as Shuffle, " +
-                                                                  "ANY_VALUE(TrackName) as TrackName, " + // мы же группируем по DesignID
+                                                                  "MIN(TrackName) as TrackName, " + // мы же группируем по DesignID
                                                                   "MAX(Added) as Added " +
                                                    "FROM CoreDesigns " +
                                                    "INNER JOIN bundlelist ON `CoreDesigns`.`BundleID`=`bundlelist`.`BundleID` " +

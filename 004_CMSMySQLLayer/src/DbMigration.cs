@@ -643,6 +643,8 @@ namespace CMSMySQLLayer
                     // runs from MigrateFrom0. If the table already exists, the CREATE throws out
                     // of GetVersion instead.
                     ProcessNonQuery(SqlCreateMigrationTable);
+                    // Version 0 starts from the base tables, which an empty database lacks.
+                    ProcessNonQuery(Resources.base_schema);
                     return 0;
                 }
             }

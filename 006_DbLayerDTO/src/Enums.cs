@@ -20,11 +20,26 @@ namespace DbLayer.DTO
 		/// Sum of distinct bits 1 through 64, which gives 127.
 		/// </summary>
 		All	= Monday + Tuesday + Wednesday + Thursday + Friday + Saturday + Sunday,
+		/// <summary>
+		/// Short names of the same bits.
+		/// </summary>
+		Zero	= None,
+		Mon		= Monday,
+		Tue		= Tuesday,
+		Wed		= Wednesday,
+		Thu		= Thursday,
+		Fri		= Friday,
+		Sat		= Saturday,
+		Sun		= Sunday,
 	}
 
 	public enum ZoneType
 	{
 		Audio = 0,
+		/// <summary>
+		/// The main zone of a player is its audio zone (Z 0).
+		/// </summary>
+		Main = Audio,
 		Video = 1,
 		/// <summary>
 		/// Reel types start at 100, apart from the plain media types 0 and 1.
@@ -41,6 +56,14 @@ namespace DbLayer.DTO
 		OneMonth = 1,
 		TwoMonths = 2,
 		Quarter = 3,
-		HalfYear = 6
+		HalfYear = 6,
+		/// <summary>
+		/// No scheduled updates: the bundles query takes only UpdatePeriod above 0.
+		/// </summary>
+		Endless = 0,
+		/// <summary>
+		/// The month-based SQL has no shorter period than one month, so a week updates monthly.
+		/// </summary>
+		Week = OneMonth
 	}
 }

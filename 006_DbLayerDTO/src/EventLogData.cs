@@ -27,6 +27,11 @@ namespace DbLayer.DTO
 		public long LoggedUtc { get; set; }
 
 		/// <summary>
+		/// The event source as shown in the work log (the page query reads the source name into it).
+		/// </summary>
+		public string SourceID { get; set; }
+
+		/// <summary>
 		/// Sets only player and name; every forwarded field stays at its default until filled.
 		/// </summary>
 		public EventLogData(Guid playerId, string displayName)

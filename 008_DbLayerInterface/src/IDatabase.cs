@@ -37,6 +37,8 @@ namespace DbLayer.Interface
         IDbRequests Requests { get; }
         IDbCopyrightTypesRepository CopyrightTypes { get; }
         IDbPlayerServiceState DbPlayerServiceState { get; }
+        IDbUserAccounts UserAccounts { get; }
+        IDbUserEventLogs UserEventLogs { get; }
 
         /// <summary>
         /// Runs the action as one named unit of work; the name lets nested or logged transactions

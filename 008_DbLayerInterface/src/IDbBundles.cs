@@ -19,6 +19,7 @@ namespace DbLayer.Interface
         IEnumerable<BundleData> GetReelsByZone(Guid zoneId);
         BundleData GetBundle(Guid bundleId);
         BundleData GetReelByUrn(string urn);
+        IEnumerable<BundlePlayLogData> GetBundlesPlayLogData(IEnumerable<Guid> bundlesIds);
         void BatchInsert(IEnumerable<BundleData> bundles);
         /// <summary>
         /// Three insert overloads write the same row; the two-argument forms fix isReel to false or

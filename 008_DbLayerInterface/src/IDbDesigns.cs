@@ -11,7 +11,7 @@ namespace DbLayer.Interface
     {
         IEnumerable<DesignData> GetAllDesigns();
         IEnumerable<DesignData> GetDesigns(IEnumerable<Guid> designsId);
-        IEnumerable<DesignData> GetDesignsByUrn(IEnumerable<Guid> Urns);
+        IEnumerable<DesignPlayLogData> GetDesignsPlayLogData(IList<Guid> urns);
         IEnumerable<Design> GetDesignsByPlayer(Guid playerID);
         IEnumerable<DesignData> GetDesignsDataByPlayer(Guid playerID);
         IEnumerable<DesignData> GetDesigns(Guid zoneLoopSpotID);

@@ -25,7 +25,7 @@ namespace DbLayer.Interface
         IEnumerable<PlayLogData> GetPlayLogData();
         IEnumerable<PlayLogData> GetPlayLogData(Guid playerId, Guid bundleId);
         IEnumerable<PlayedTracks> GetPlayLogData(Guid playerId, long dateFrom, long dateTo);
-        List<PlayedTracks> GetPlayLogData(Guid playerId, Int64 timefrom, int fromline, int numlines);
+        IEnumerable<PlayLogData> GetPlayLogData(Guid playerId, bool ascending, int fromLine, int numLines);
         
         IEnumerable<BundleData> GetReels();
         IEnumerable<BundleData> GetBundles(Boolean reel, Boolean archived);

@@ -60,7 +60,11 @@ namespace DbLayer.Interface
         void GetPlayerLicense(Guid playerID, out string licenseName, out string licenseEmail, out string licenseKey, out int licensePeriodMonth, out Int64 createDate, out Int64 renewDate, out Int64 expireDate, out bool licenseActive);
 
         void GetPlayerMetrics(Guid playerID, out int width, out int height);
-        void GetPlayerNotes(Guid playerID, out string notes);
+        IEnumerable<PlayerNote> GetPlayerNotes(Guid playerID);
+
+        bool PlayerNoteExists(Guid playerNoteId);
+
+        PlayerInfoStat GetPlayerStats(Guid playerID);
 
         int GetPlayerPin(Guid playerID);
 
@@ -102,7 +106,9 @@ namespace DbLayer.Interface
         /// </summary>
         PlaylistTask NextPlayerToGenerate();
 
-        void PlaylistSetUpdated(Guid player);
+        void SetUpdatesPlaylistsForBundle(Guid bundleId);
+
+        void SetProgramUpdateForPlayer(Guid player);
 
         void PlaylistTaskDone(Guid playlistTaskID);
         
@@ -149,7 +155,9 @@ namespace DbLayer.Interface
         void UpdatePlayerMetrics(Guid player, int width, int height);
         void UpdatePlayerName(Guid player, string name);
 
-        void UpdatePlayerNotes(Guid player, string notes);
+        void UpdatePlayerNote(PlayerNote playerNote);
+
+        void DeletePlayerNote(PlayerNote playerNote);
 
         void UpdatePlayerPayouts(Guid player, decimal payoutRightsSum, decimal payoutPlayerSum);
 

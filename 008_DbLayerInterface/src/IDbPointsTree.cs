@@ -14,7 +14,7 @@ namespace DbLayer.Interface
         /// </summary>
         void CreateUnconnectedPlayersRoot();
 
-        void Insert(Guid id, Guid parent, string name);
+        void Insert(Guid id, Guid parent, string name, bool allowEmptyId = false);
         
         void UpdateName(Guid id, string name);
         

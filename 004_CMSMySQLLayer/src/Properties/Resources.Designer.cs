@@ -41,6 +41,17 @@ namespace CMSMySQLLayer.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to -- Tables that exist before the first DbMigration step (schema version 0). Run once, when the
+        ///-- metadata table is created; IF NOT EXISTS leaves the tables of an older database as they are.
+        ///CREATE TABLE IF NOT EXISTS PointsTree ( [rest of string was truncated]&quot;;.
+        /// </summary>
+        internal static string base_schema {
+            get {
+                return ResourceManager.GetString("base_schema", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to begin
         ///
         ///insert into update_history (ver, update_ver, update_date, updated) value (12, 12, CURRENT_TIMESTAMP, 0);

@@ -1,0 +1,58 @@
+using System;
+using System.IdentityModel.Services;
+using System.Security;
+using System.Security.Claims;
+using TorroRen.CMS.Authorization;
+using Xunit;
+
+namespace TorroRen.Tests
+{
+	/// <summary>
+	/// 022: who may do what (job 19), and who counts as a desktop user (job 2).
+	/// </summary>
+	public class AuthorizationTests
+	{
+		private static ClaimsPrincipal As(string role, bool desktop = true)
+		{
+			var claims = desktop
+				? new[] { new Claim(ClaimTypes.System, CmsSystemTypes.Desktop), new Claim(ClaimTypes.Role, role) }
+				: new[] { new Claim(ClaimTypes.Role, role) };
+			return new ClaimsPrincipal(new CmsIdentity(Guid.NewGuid(), "u", "c", claims));
+		}
+
+		[Theory]
+		[InlineData("UserAccountsResource", "Add", "SuperAdmin", true)]
+		[InlineData("UserAccountsResource", "ViewLogs", "Admin", false)]
+		[InlineData("PlayersResource", "Rename", "MusicEditor", false)]
+		[InlineData("PlayersResource", "Rename", "Operator", true)]
+		[InlineData("PlayersResource", "Delete", "Operator", false)]
+		[InlineData("PlayersResource", "Delete", "Admin", true)]
+		[InlineData("PlayersResource", "UpdateNote", "Admin", false)]
+		[InlineData("PlayersResource", "DeleteNote", "SuperAdmin", true)]
+		[InlineData("PlaylistsResource", "Edit", "Operator", false)]
+		[InlineData("PlaylistsResource", "Settings", "MusicEditor", true)]
+		[InlineData("ReportsResource", "Add", "SuperAdmin", false)]
+		public void CmsAuthorizationManager_AppliesRoleRules(string resource, string action, string role, bool allowed)
+		{
+			var context = new AuthorizationContext(As(role), resource, action);
+			Assert.Equal(allowed, new CmsAuthorizationManager().CheckAccess(context));
+		}
+
+		// The permission sites of the console demand through the manager that App.config names.
+		[Fact]
+		public void Demand_RefusesWithSecurityException_AllowsPermittedRole()
+		{
+			TestDb.SignIn("Operator");
+			Assert.Throws<SecurityException>(() => new ClaimsPrincipalPermission("PlayersResource", "Delete").Demand());
+			TestDb.SignIn("Admin");
+			new ClaimsPrincipalPermission("PlayersResource", "Delete").Demand();
+		}
+
+		[Fact]
+		public void CmsIdentity_IsAuthenticatedOnlyWithDesktopClaim()
+		{
+			Assert.True(As("Operator").Identity.IsAuthenticated);
+			Assert.False(As("Operator", desktop: false).Identity.IsAuthenticated);
+		}
+	}
+}
