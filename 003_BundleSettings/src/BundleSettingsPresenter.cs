@@ -127,7 +127,7 @@ namespace BundleSettings
             //Открываем просмотрщик медиабазы
             var mediaBaseView = new MediabaseViewerDialog(_model.AvalibleTags);     
 
-            // No ShowView call is made here, so the dialog only appears if something else runs it.
+            // The dialog shows itself from Build; ShowView (a modal Run) is not called here.
             mediaBaseView.RaiseTagsAdded +=
                 (o, eventArgs) =>
                 {

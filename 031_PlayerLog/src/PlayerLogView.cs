@@ -11,7 +11,7 @@ using Mono.Unix;
 using QSWidgetLib;
 using File = System.IO.File;
 using Action = System.Action;
-using Hyena;
+using DateTimeUtil = Hyena.DateTimeUtil;
 using TimerHelperCore;
 
 namespace PlayerLog
@@ -215,7 +215,7 @@ namespace PlayerLog
             var colName = new TreeViewColumn { Title = _titles[(int)LogTableColumns.Logged], SortColumnId = 0 };
             var colNameCell = new CellRendererText();
             colName.PackStart(colNameCell, false);
-            colName.SetCellDataFunc(colNameCell, (column, cell, model, iter) =>
+            colName.SetCellDataFunc(colNameCell, (TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) =>
             {
                 var t = cell as CellRendererText;
 
@@ -246,7 +246,7 @@ namespace PlayerLog
             var colSourceId = new TreeViewColumn { Title = _titles[(int)LogTableColumns.Source], SortColumnId = 1 };
             var colSourceIdCell = new CellRendererText();
             colSourceId.PackStart(colSourceIdCell, false);
-            colSourceId.SetCellDataFunc(colSourceIdCell, (column, cell, model, iter) =>
+            colSourceId.SetCellDataFunc(colSourceIdCell, (TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) =>
             {
                 var t = cell as CellRendererText;
 
@@ -264,7 +264,7 @@ namespace PlayerLog
             var colLevel = new TreeViewColumn { Title = _titles[(int)LogTableColumns.Level], SortColumnId = 2 };
             var colLevelCell = new CellRendererText();
             colLevel.PackStart(colLevelCell, false);
-            colLevel.SetCellDataFunc(colLevelCell, (column, cell, model, iter) =>
+            colLevel.SetCellDataFunc(colLevelCell, (TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) =>
             {
                 var t = cell as CellRendererText;
 
@@ -282,7 +282,7 @@ namespace PlayerLog
             var colText = new TreeViewColumn { Title = _titles[(int)LogTableColumns.Text], SortColumnId = 3 };
             var colTextCell = new CellRendererText();
             colText.PackStart(colTextCell, false);
-            colText.SetCellDataFunc(colTextCell, (column, cell, model, iter) =>
+            colText.SetCellDataFunc(colTextCell, (TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) =>
             {
                 var t = cell as CellRendererText;
 
@@ -302,7 +302,7 @@ namespace PlayerLog
             var colExceptString = new TreeViewColumn { Title = _titles[(int)LogTableColumns.Except], SortColumnId = 4 };
             var colExceptStringCell = new CellRendererText();
             colExceptString.PackStart(colExceptStringCell, false);
-            colExceptString.SetCellDataFunc(colExceptStringCell, (column, cell, model, iter) =>
+            colExceptString.SetCellDataFunc(colExceptStringCell, (TreeViewColumn column, CellRenderer cell, TreeModel model, TreeIter iter) =>
             {
                 var t = cell as CellRendererText;
 

@@ -119,10 +119,10 @@ namespace PlaylistHistoryViewer
                 {
                     var action = (PlaylistHistory.PlaylistHistoryCore.PlaylistHistoryAction)treeModel.GetValue(iter, (int)Columns.ActionType);
 
-                    // Any action other than Add is shown as a removal in red.
-                    _curRowForegroundColor = action == PlaylistHistoryCore.PlaylistHistoryAction.Add ? "green" : "red";
+                    // Any action other than Added is shown as a removal in red.
+                    _curRowForegroundColor = action == PlaylistHistoryCore.PlaylistHistoryAction.Added ? "green" : "red";
                     cellText.Foreground = _curRowForegroundColor;
-                    cellText.Text = action == PlaylistHistoryCore.PlaylistHistoryAction.Add ?"Добавлен трек" : "Удалён трек";
+                    cellText.Text = action == PlaylistHistoryCore.PlaylistHistoryAction.Added ?"Добавлен трек" : "Удалён трек";
                 }
             }, (int)Columns.ActionType);
             _historyStore.SetSortFunc((int)Columns.ActionType, (model, tia, tib) =>
