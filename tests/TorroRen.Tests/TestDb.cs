@@ -15,7 +15,7 @@ namespace TorroRen.Tests
 	public static class TestDb
 	{
 		public const string Server = "127.0.0.1";
-		public const string Port = "33061";
+		public static readonly string Port = Environment.GetEnvironmentVariable("TEST_DB_PORT") ?? "33061";
 		public const string User = "cmsserver";
 		public const string Password = "cmsserver";
 
