@@ -163,6 +163,7 @@ namespace TorroRen.CMS
             Logger.Debug("ConnectString=<hidden>");
 
             _db = new Database(connectionString);
+            new DbMigration(_db).Migrate();
         }
 
         private static void InitDb(
@@ -184,6 +185,7 @@ namespace TorroRen.CMS
             Logger.Debug("ConnectString={0}, {1}, {2}, {3}", server, dbname, user, "***");
 
             _db = new Database(server, dbname, user, password, port);
+            new DbMigration(_db).Migrate();
         }
 
         /// <summary>
@@ -494,9 +496,10 @@ namespace TorroRen.CMS
         {
             var ucp = new ClaimsPrincipal(e.CmsIdentity);
 
-            // The claims principal becomes the default principal for threads created after this
-            // point in the domain. Permission checks for the rest of the session rely on it.
-            AppDomain.CurrentDomain.SetThreadPrincipal(ucp);
+            // The claims principal becomes the principal of the GTK thread, where the permission
+            // checks for the rest of the session run. (Mono refuses SetThreadPrincipal once a
+            // principal was read.)
+            System.Threading.Thread.CurrentPrincipal = ucp;
 
             _mainWin = new MainWindow();
             _mainWin.Show();

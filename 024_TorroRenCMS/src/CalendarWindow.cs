@@ -101,8 +101,7 @@ public class CalendarWindow: Gtk.Window
         this.calendarFromTo.CanFocus = true;
         this.calendarFromTo.Name = "calendarFromTo";
         this.calendarFromTo.DisplayOptions = CalendarDisplayOptions.ShowHeading
-                                             | CalendarDisplayOptions.ShowDayNames
-                                             | CalendarDisplayOptions.ShowDetails;
+                                             | CalendarDisplayOptions.ShowDayNames;
         this.alignment1.Add(this.calendarFromTo);
         this.vbox2.Add(this.alignment1);
         var alignmentChild = (Box.BoxChild)this.vbox2[this.alignment1];

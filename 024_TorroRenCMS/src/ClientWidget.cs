@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Gtk;
 using NLog;
-using TorroRen.CMS.Trees;
 
 namespace TorroRen.CMS
 {
@@ -367,7 +366,7 @@ namespace TorroRen.CMS
                 var selectedUser = GetSelectedUser();
                 if (selectedUser != null)
                 {
-                    System.Windows.Forms.Clipboard.SetText(selectedUser.Login);
+                    Gtk.Clipboard.Get(Gdk.Atom.Intern("CLIPBOARD", false)).Text = selectedUser.Login;
                 }
             }
             catch (Exception ex)
@@ -383,7 +382,7 @@ namespace TorroRen.CMS
                 var selectedUser = GetSelectedUser();
                 if (selectedUser != null)
                 {
-                    System.Windows.Forms.Clipboard.SetText(selectedUser.Password);
+                    Gtk.Clipboard.Get(Gdk.Atom.Intern("CLIPBOARD", false)).Text = selectedUser.Password;
                 }
             }
             catch (Exception ex)

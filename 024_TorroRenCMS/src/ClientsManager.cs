@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using DbLayer.DTO.Clients;
 using DbLayer.DTO.Players;
 using NLog;
 using System.ComponentModel;

@@ -44,7 +44,7 @@ namespace TorroRen.CMS
 			switch (keyEventArgs.Key)
 			{
 				// Only Return raises Activated. All other keys are left to the picker.
-				case Key.Return:
+				case Xwt.Key.Return:
 					if (Activated != null) Activated(this, new EventArgs());
 					break;
 			}

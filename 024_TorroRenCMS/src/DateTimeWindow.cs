@@ -113,8 +113,7 @@ namespace TorroRen.CMS {
             this.calendarFromTo.CanFocus = true;
             this.calendarFromTo.Name = "calendarFromTo";
             this.calendarFromTo.DisplayOptions = Gtk.CalendarDisplayOptions.ShowHeading
-                | Gtk.CalendarDisplayOptions.ShowDayNames
-                | Gtk.CalendarDisplayOptions.ShowDetails;
+                | Gtk.CalendarDisplayOptions.ShowDayNames;
             this.alignment.Add(this.calendarFromTo);
             this.vbox.Add(this.alignment);
             var alignmentChild = (Gtk.Box.BoxChild) this.vbox[this.alignment];

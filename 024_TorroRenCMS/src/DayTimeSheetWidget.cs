@@ -4,9 +4,6 @@ namespace TorroRen.CMS
 	using Gdk;
 	using NLog;
 
-	using EventHandler;
-	using OpenX.DbLayer.Interface;
-	using Entity = OpenX.DbLayer.DTO;
 
 	/// <summary>
 	/// A single day's schedule shown in one scrolled tree view.

@@ -1434,7 +1434,7 @@ namespace TorroRen.CMS
 
 		private readonly TargetEntry[] _targetTable = new[]
 		{
-			new TargetEntry("PointsTreeView", TargetFlags.SameWidget, 1)
+			new TargetEntry("PointsTreeView", TargetFlags.Widget, 1)
 		};
 		#region FilterWidget
 

@@ -4,7 +4,6 @@ namespace TorroRen.CMS
 	using DbLayer;
 	using Gtk;
 	using DbLayer.DTO;
-	using MediaBase.Library;
 	using QSWidgetLib;
 	using System.Collections.Generic;
 	using Gdk;

@@ -2,7 +2,6 @@
 namespace TorroRen.CMS {
     using System;
     using Gtk;
-    using UI;
 
     public partial class PlayerNoteWindow : Gtk.Window {
 

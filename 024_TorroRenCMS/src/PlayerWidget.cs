@@ -934,9 +934,9 @@ namespace TorroRen.CMS
 		{
 			try
 			{
-				// System.Windows.Forms.Clipboard needs an STA thread and can throw when the
-				// clipboard is busy; any failure is ignored and nothing is copied.
-				System.Windows.Forms.Clipboard.SetText(LicenseKeyEntry.Text);
+				// Copies to the system CLIPBOARD selection; any failure is ignored and nothing is
+				// copied.
+				Gtk.Clipboard.Get(Gdk.Atom.Intern("CLIPBOARD", false)).Text = LicenseKeyEntry.Text;
 			}
 			catch (Exception)
 			{
@@ -2647,7 +2647,7 @@ namespace TorroRen.CMS
 			LicenseFromDate.Sensitive = false;
 			LicenseFromDate.CanFocus = true;
 			LicenseFromDate.Name = "LicenseFromDate";
-			LicenseFromDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames | CalendarDisplayOptions.ShowDetails;
+			LicenseFromDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames;
 			table10.Add(LicenseFromDate);
 			var w100 = (Table.TableChild) table10[LicenseFromDate];
 			w100.TopAttach = 1;
@@ -2664,7 +2664,7 @@ namespace TorroRen.CMS
 			LicenseRenewDate.Sensitive = false;
 			LicenseRenewDate.CanFocus = true;
 			LicenseRenewDate.Name = "LicenseRenewDate";
-			LicenseRenewDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames | CalendarDisplayOptions.ShowDetails;
+			LicenseRenewDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames;
 			table10.Add(LicenseRenewDate);
 			var w102 = (Table.TableChild) table10[LicenseRenewDate];
 			w102.TopAttach = 1;
@@ -2685,7 +2685,7 @@ namespace TorroRen.CMS
 			LicenseToDate.Sensitive = false;
 			LicenseToDate.CanFocus = true;
 			LicenseToDate.Name = "LicenseToDate";
-			LicenseToDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames | CalendarDisplayOptions.ShowDetails;
+			LicenseToDate.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames;
 			table10.Add(LicenseToDate);
 			var w104 = (Table.TableChild) table10[LicenseToDate];
 			w104.TopAttach = 1;

@@ -3,7 +3,7 @@ using DbLayer.DTO;
 using DbLayer.DTO.Playlists;
 using Playlist.Data;
 using System.Collections.Generic;
-using DbLayer.DTO.Enum;
+using System.Linq;
 
 using NLog;
 
@@ -66,13 +66,13 @@ namespace TorroRen.CMS
 			_timesheet = new List<TimesheetItem>();
 			try {
 				_timesheet          = TimesheetLoader.LoadTimesheet(AppCMS.Db, _activePlayerID, TimesheetLoader.LoadReels(AppCMS.Db, _activePlayerID));
-				ZoneData[] zoneDatas= AppCMS.Db.Players.GetZones(_activePlayerID);
+				ZoneData[] zoneDatas= AppCMS.Db.Players.GetZones(_activePlayerID).ToArray();
 				foreach (var zd in zoneDatas) {
 					switch (zd.Z) {
-						case (int)RattleSnakeZones.BGZone:
+						case (int)ZoneType.Audio:
 							_bgAudioZoneID = zd.ZoneID;
 							break;
-						case (int)RattleSnakeZones.FGZone:
+						case (int)ZoneType.Video:
 							_bgVideoZoneID = zd.ZoneID;
 							break;
 					}

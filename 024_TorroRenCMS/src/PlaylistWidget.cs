@@ -62,7 +62,7 @@ namespace TorroRen.CMS
 			PlaylistTree.ButtonPressEvent += PlaylistTreeOnButtonPressEvent;
 		}
 
-		[ConnectBefore]
+		[GLib.ConnectBefore]
 		void PlaylistTreeOnButtonPressEvent(object o, ButtonPressEventArgs args)
 		{
 			if (args.Event.Button == 3) //3 is RMB
@@ -395,7 +395,7 @@ namespace TorroRen.CMS
 
 		void OnPlaylistTreeKeyPressEvent(object o, KeyPressEventArgs args)
 		{
-			if (args.Event.Key == Key.Delete)
+			if (args.Event.Key == Gdk.Key.Delete)
 			{
 				DeletePlaylistItem();
 			}
@@ -792,11 +792,11 @@ namespace TorroRen.CMS
 		{
 			// Remove(0, 1) strips the leading slash so Path.Combine keeps the path under Cache.
 			// For example, /a/b.mp3 becomes Cache/a/b.mp3.
-			string localFilePath = Path.Combine(BaseCachePath, mediaUri.LocalPath.Remove(0, 1));
+			string localFilePath = System.IO.Path.Combine(BaseCachePath, mediaUri.LocalPath.Remove(0, 1));
 			var localUri = new Uri(new Uri(Directory.GetCurrentDirectory()), localFilePath);
-			if (!Directory.Exists(Path.GetDirectoryName(localUri.LocalPath)))
+			if (!Directory.Exists(System.IO.Path.GetDirectoryName(localUri.LocalPath)))
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(localUri.LocalPath));
+				Directory.CreateDirectory(System.IO.Path.GetDirectoryName(localUri.LocalPath));
 			}
 			var waitWin = new WaitWindow(false);
 			waitWin.Show();

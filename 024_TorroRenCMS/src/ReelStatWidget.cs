@@ -5,7 +5,7 @@ namespace TorroRen.CMS
 	using Gdk;
 	using Gtk;
 
-	using OpenX.DbLayer.Interface;
+	using DbLayer.Interface;
 
 	/// <summary>
 	/// Statistics screen: reels, per-player statistics, and where each reel was played.

@@ -10,6 +10,7 @@ using MediaBase.Core;
 using NLog;
 using TorroRen.Common;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Data.Common;
 using TorroRen.CMS.Validators;
 using DesignUtils;
@@ -2196,7 +2197,7 @@ namespace TorroRen.CMS
             FromCalendar.Sensitive = false;
             FromCalendar.CanFocus = true;
             FromCalendar.Name = "FromCalendar";
-            FromCalendar.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames | CalendarDisplayOptions.ShowDetails;
+            FromCalendar.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames;
             vbox4.Add(FromCalendar);
             var w21 = (Box.BoxChild)vbox4[FromCalendar];
             w21.Position = 1;
@@ -2238,7 +2239,7 @@ namespace TorroRen.CMS
             ToCalendar.Sensitive = false;
             ToCalendar.CanFocus = true;
             ToCalendar.Name = "ToCalendar";
-            ToCalendar.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames | CalendarDisplayOptions.ShowDetails;
+            ToCalendar.DisplayOptions = CalendarDisplayOptions.ShowHeading | CalendarDisplayOptions.ShowDayNames;
             vbox5.Add(ToCalendar);
             var w25 = (Box.BoxChild)vbox5[ToCalendar];
             w25.Position = 1;

@@ -9,7 +9,7 @@ namespace TorroRen.CMS
 
 	using Mono.Unix;
 
-	using OpenX.DbLayer.Interface;
+	using DbLayer.Interface;
 	using OpenXml.TemplateGenerators;
 
 	/// <summary>

@@ -19,6 +19,7 @@ using Playlist.Data;
 using Task = System.Threading.Tasks.Task;
 using TimesheetItem = Playlist.Data.TimesheetItem;
 using TimesheetReelItem = Playlist.Data.TimesheetReelItem;
+using DaysOfTheWeek = DbLayer.DTO.DaysOfTheWeek;
 
 namespace TorroRen.CMS
 {
@@ -739,20 +740,20 @@ namespace TorroRen.CMS
         /// </summary>
         private void AddWeekdayToggle(Gtk.TreeViewColumn weekDayColumn, DaysOfTheWeek weekday)
         {
-            var textCell = new Gtk.CellRendererText { Text = weekday.ToStringShort() };
+            var textCell = new Gtk.CellRendererText { Text = ((TorroRen.Common.DaysOfTheWeek)weekday).ToStringShort() };
             var weekDayCell = new Gtk.CellRendererToggle { Activatable = true };
             weekDayColumn.PackStart(textCell, false);
-            weekDayColumn.SetCellDataFunc(textCell, (treeColumn, cell, treeModel, iter) =>
+            weekDayColumn.SetCellDataFunc(textCell, (TreeCellDataFunc)((treeColumn, cell, treeModel, iter) =>
             {
                 var node = treeModel.GetValue(iter, 0) as TimesheetItem;
                 if (node != null)
                 {
                     SetPlaylistTableCellBackground(node, cell);
                 }
-            });
+            }));
 
             weekDayColumn.PackStart(weekDayCell, false);
-            weekDayColumn.SetCellDataFunc(weekDayCell, (treeColumn, cell, treeModel, iter) =>
+            weekDayColumn.SetCellDataFunc(weekDayCell, (TreeCellDataFunc)((treeColumn, cell, treeModel, iter) =>
             {
                 object item = treeModel.GetValue(iter, 0);
                 var toggleCell = cell as CellRendererToggle;
@@ -767,7 +768,7 @@ namespace TorroRen.CMS
                     }
                     SetPlaylistTableCellBackground(node, cell);
                 }
-            });
+            }));
             // Clicking the checkbox XORs this day into the selected row's mask. The renderer reads
             // the bit back on the next draw, so the cell always mirrors WeekDays.
             weekDayCell.Toggled += (o, args) =>
@@ -1330,7 +1331,7 @@ namespace TorroRen.CMS
         {
             _updatingDays = true;
             //если не определили - выставим все
-            if (_weekDays == DaysOfTheWeek.Zero) _weekDays = DaysOfTheWeek.All;
+            if (_weekDays == DaysOfTheWeek.None) _weekDays = DaysOfTheWeek.All;
             toggleMo.Active = _weekDays.HasFlag(DaysOfTheWeek.Monday);
             toggleTu.Active = _weekDays.HasFlag(DaysOfTheWeek.Tuesday);
             toggleWe.Active = _weekDays.HasFlag(DaysOfTheWeek.Wednesday);

@@ -9,7 +9,6 @@ using MediaBase.Core.Entities;
 using MediaBase.Core.Extensions;
 using NLog;
 using NLog.Fluent;
-using TorroRen.CMS.PlayLogsClient.Models;
 
 namespace TorroRen.CMS
 {

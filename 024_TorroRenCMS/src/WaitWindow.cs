@@ -25,7 +25,7 @@ namespace TorroRen.CMS
 		{
 			this.Build();
 
-		    this.image1.PixbufAnimation = new PixbufAnimation(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Loading.gif"));
+		    this.image1.PixbufAnimation = new PixbufAnimation(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "./Loading.gif"));
             // Visibility is set through the main loop queue, so it changes only after the next
             // loop iteration, after ShowAll in the invoker has already run.
             Gtk.Application.Invoke(delegate
