@@ -3,13 +3,17 @@
 #   scripts/create-user.sh LOGIN PASSWORD [PORT]
 # Writes one user_accounts row and its two userclaims rows (claims/system = Desktop,
 # claims/role = SuperAdmin) into CMSos on 127.0.0.1:PORT (default 33062) as cmsserver.
-# The database must already be migrated (the console migrates it when it connects).
+# An empty or older database is first brought up to date by the program's own migration (DbMigration in the
+# built CMSMySQLLayer.dll, run through Mono's csharp), as the console does when it connects.
 set -e
 if [ $# -lt 2 ]; then
 	echo "usage: $0 LOGIN PASSWORD [PORT]" >&2
 	exit 2
 fi
 PORT="${3:-33062}"
+BIN="$(cd "$(dirname "$0")/.." && pwd)/024_TorroRenCMS/bin/Debug/net48"
+(cd "$BIN" && MONO_PATH="$BIN" csharp -r:CMSMySQLLayer.dll -r:DbLayer.Interface.dll -r:DbLayer.DTO.dll \
+	-e "new CMSMySQLLayer.DbMigration(new CMSMySQLLayer.Database(\"127.0.0.1\", \"CMSos\", \"cmsserver\", \"cmsserver\", \"$PORT\")).Migrate();")
 
 # Values go into SQL string literals: backslashes and single quotes are escaped.
 quote() {

@@ -14,7 +14,11 @@ namespace TorroRen.CMS
             var waitWindow = new WaitWindow{Message = operationTitle};
             waitWindow.ShowAll();
             AppCMS.MainWin.Sensitive = false;
-            var ar = operation.BeginInvoke(null, null);
+            // Mono gives delegate workers the domain's empty principal, not the logged-in one, which the
+            // permission checks and the journal read: hand it on.
+            var principal = System.Threading.Thread.CurrentPrincipal;
+            Func<Exception> run = () => { System.Threading.Thread.CurrentPrincipal = principal; return operation(); };
+            var ar = run.BeginInvoke(null, null);
             // This loop spins without sleeping while no events are pending, so it keeps a core
             // busy until the operation ends.
             while (!ar.IsCompleted)
@@ -26,7 +30,7 @@ namespace TorroRen.CMS
             }
             // Exceptions thrown by operation resurface here, and then the window is never
             // destroyed and the main window stays insensitive.
-            var result = operation.EndInvoke(ar);
+            var result = run.EndInvoke(ar);
             waitWindow.Destroy();
             AppCMS.MainWin.Sensitive = true;
             return result;
