@@ -171,8 +171,8 @@ namespace FreshCrmData
         private void RefreshCompanies()
         {
             IsBusy = true;
-            // Relative resolution keeps the base path only if BaseFreshCrmUrl ends with a slash;
-            // without it the last path segment of the base is replaced by "companies".
+            // BaseFreshCrmUrl ends with a slash (see the constructor), so "companies" is resolved
+            // below the whole base path.
             var uri = new Uri(BaseFreshCrmUrl, CompaniesSuffix);
             // Blocking call; a network or HTTP error throws here, so IsBusy stays true and the
             // list stays empty after Refresh cleared it.
@@ -312,7 +312,8 @@ namespace FreshCrmData
         {
             ApiId = id;
             ApiPassword = password;
-            BaseFreshCrmUrl = new System.Uri(freshCrmUrl);
+            // A base without a trailing slash would lose its last segment when "companies" is resolved.
+            BaseFreshCrmUrl = new System.Uri(freshCrmUrl.EndsWith("/") ? freshCrmUrl : freshCrmUrl + "/");
             _downloader = new WebClient();
             _downloader.Credentials = new NetworkCredential(ApiId, ApiPassword);
             // The response is decoded as UTF-8 whatever the server reports.

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Globalization;
 using System.Text;
 using Geocoding;
@@ -86,6 +87,7 @@ namespace GeoProviderBase
 
         /// <summary>
         /// UseOSM chooses the open host. The path and query layout are the same for both hosts.
+        /// The appSettings MapQuestOpenStaticMapUrl and MapQuestStaticMapUrl replace the hosts.
         /// </summary>
         private string BaseRequestPath
         {
@@ -93,11 +95,11 @@ namespace GeoProviderBase
             {
                 if (UseOSM)
                 {
-                    return "http://open.mapquestapi.com/staticmap/v4/getmap";
+                    return ConfigurationManager.AppSettings["MapQuestOpenStaticMapUrl"] ?? "http://open.mapquestapi.com/staticmap/v4/getmap";
                 }
                 else
                 {
-                    return "http://www.mapquestapi.com/staticmap/v4/getmap";
+                    return ConfigurationManager.AppSettings["MapQuestStaticMapUrl"] ?? "http://www.mapquestapi.com/staticmap/v4/getmap";
                 }
             }
         }

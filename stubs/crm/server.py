@@ -1,6 +1,6 @@
 # A stand-in for the FreshCRM OData-style JSON API used by 013 FreshCrmDataProvider (TorroRen CMS company picker).
 # python3 server.py PORT [DATAFILE]; listens on 127.0.0.1 only. Accounts and companies come from companies.json.
-# GET <any prefix>/companies[?$expand=contacts,phones,emails] needs HTTP basic authentication with an account of the
+# GET <any prefix>/api/companies[?$expand=contacts,phones,emails] needs HTTP basic authentication with an account of the
 # data file: no or wrong credentials answer 401 with a Basic challenge. The answer is {"d":{"results":[company...]}};
 # an expanded list is {"results":[...]}, one not expanded is {"__deferred":{"uri":...}}.
 import base64
@@ -57,7 +57,7 @@ class Handler(BaseHTTPRequestHandler):
 			return self.answer(401, {"error": {"message": "Authorization required"}},
 				[("WWW-Authenticate", 'Basic realm="FreshCRM API"')])
 		url = urlsplit(self.path)
-		if not url.path.rstrip("/").endswith("/companies"):
+		if not url.path.rstrip("/").endswith("/api/companies"):
 			return self.answer(404, {"error": {"message": "Resource not found: " + url.path}})
 		query = parse_qs(url.query)
 		expand = {name.strip() for value in query.get("$expand", []) for name in value.split(",")}
