@@ -393,6 +393,7 @@ namespace TorroRen.CMS
         [global::System.IdentityModel.Services.ClaimsPrincipalPermission(global::System.Security.Permissions.SecurityAction.Demand, Resource = "UserAccountsResource", Operation = "Add")]
         private void OnUserAccountsAddButtonClicked(object sender, EventArgs e)
         {
+            new global::System.IdentityModel.Services.ClaimsPrincipalPermission("UserAccountsResource", "Add").Demand();
             var client = GetSelectedClient();
             if (client != null)
             {
@@ -405,6 +406,7 @@ namespace TorroRen.CMS
         [global::System.IdentityModel.Services.ClaimsPrincipalPermission(global::System.Security.Permissions.SecurityAction.Demand, Resource = "UserAccountsResource", Operation = "Update")]
         private void OnUserAccountsUpdateButtonClicked(object sender, EventArgs e)
         {
+            new global::System.IdentityModel.Services.ClaimsPrincipalPermission("UserAccountsResource", "Update").Demand();
             var userAccount = GetSelectedUserAccount();
             if (userAccount == null)
             {
@@ -419,6 +421,7 @@ namespace TorroRen.CMS
         [global::System.IdentityModel.Services.ClaimsPrincipalPermission(global::System.Security.Permissions.SecurityAction.Demand, Resource = "UserAccountsResource", Operation = "Delete")]
         private void OnUserAccountsDeleteButtonClicked(object sender, EventArgs e)
         {
+            new global::System.IdentityModel.Services.ClaimsPrincipalPermission("UserAccountsResource", "Delete").Demand();
             var userAccount = GetSelectedUserAccount();
             if (userAccount == null)
             {
@@ -553,6 +556,7 @@ namespace TorroRen.CMS
         [global::System.IdentityModel.Services.ClaimsPrincipalPermission(global::System.Security.Permissions.SecurityAction.Demand, Resource = "UserAccountsResource", Operation = "ViewLogs")]
         private void OnJournalButtonClicked(object sender, EventArgs e)
         {
+            new global::System.IdentityModel.Services.ClaimsPrincipalPermission("UserAccountsResource", "ViewLogs").Demand();
             var journalWindow = new JournalWindow();
             journalWindow.Show();
         }

@@ -489,6 +489,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource = "PlayersResource", Operation = "Delete")]
 		private void DeleteGroupOrPlayer()
 		{
+			new ClaimsPrincipalPermission("PlayersResource", "Delete").Demand();
 			TreeIter selectedIter;
 			TreeModel selectedModel;
 			PointsTreeView.Selection.GetSelected(out selectedModel, out selectedIter);
@@ -1382,6 +1383,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource = "PlayersResource", Operation = "Rename")]
 		protected void OnRenamePlayerOrGroupActivated(object sender, EventArgs e)
 		{
+			new ClaimsPrincipalPermission("PlayersResource", "Rename").Demand();
 			var node = GetSelectedNode();
 			if (node != null)
 			{

@@ -529,6 +529,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource="PlaylistsResource", Operation="Edit")]
 		private void CreateMbCommander()
 		{			
+			new ClaimsPrincipalPermission("PlaylistsResource", "Edit").Demand();
 			var bundle = GetSelectedBundle();
 
 			if (bundle != null)
@@ -711,6 +712,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource = "PlaylistsResource", Operation = "Add")]
 		private void AddPlaylist()
 		{
+			new ClaimsPrincipalPermission("PlaylistsResource", "Add").Demand();
 			var model = (TreeStore)PlaylistTree.Model;
 			// The row appears at once and is selected. If the database insert fails, the row stays
 			// in the tree but is not stored.
@@ -735,6 +737,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource = "PlaylistsResource", Operation = "Delete")]
 		private void DeletePlaylistItem()
 		{
+			new ClaimsPrincipalPermission("PlaylistsResource", "Delete").Demand();
 			TreeModel model;
 			TreeIter iterToDelete;
 			PlaylistTree.Selection.GetSelected(out model, out iterToDelete);
@@ -1042,6 +1045,7 @@ namespace TorroRen.CMS
 		[ClaimsPrincipalPermission(SecurityAction.Demand, Resource = "PlaylistsResource", Operation = "Settings")]
 		private void ShowBundleSettings()
 		{
+			new ClaimsPrincipalPermission("PlaylistsResource", "Settings").Demand();
 			var bundle = GetSelectedBundle();
 			if (bundle != null)
 			{
