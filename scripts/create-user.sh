@@ -13,7 +13,7 @@ fi
 PORT="${3:-33062}"
 BIN="$(cd "$(dirname "$0")/.." && pwd)/024_TorroRenCMS/bin/Debug/net48"
 (cd "$BIN" && MONO_PATH="$BIN" csharp -r:CMSMySQLLayer.dll -r:DbLayer.Interface.dll -r:DbLayer.DTO.dll \
-	-e "new CMSMySQLLayer.DbMigration(new CMSMySQLLayer.Database(\"127.0.0.1\", \"CMSos\", \"cmsserver\", \"cmsserver\", \"$PORT\")).Migrate();")
+	-e "using (var db = new CMSMySQLLayer.Database(\"127.0.0.1\", \"CMSos\", \"cmsserver\", \"cmsserver\", \"$PORT\")) new CMSMySQLLayer.DbMigration(db).Migrate();")
 
 # Values go into SQL string literals: backslashes and single quotes are escaped.
 quote() {
