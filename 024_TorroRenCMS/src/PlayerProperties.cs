@@ -404,10 +404,12 @@ namespace TorroRen.CMS
 
 		protected void OnTrafficApplyButtonClicked(object sender, EventArgs e)
 		{
+			UpdateLimits();
 		}
 
 		protected void OnDefaultDurationApplyButtonClicked(object sender, EventArgs e)
 		{
+			UpdateDefaultDurationS();
 		}
 
 		/// <summary>
@@ -421,6 +423,7 @@ namespace TorroRen.CMS
 			UpdateMetrics();
 			UpdateFade();
 			UpdateDefaultDurationS();
+			UpdateReportDisabled();
 		}
 
 		/// <summary>

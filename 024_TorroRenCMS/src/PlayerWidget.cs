@@ -747,6 +747,10 @@ namespace TorroRen.CMS
 
 				_logger.Info("Сохранение основной информации успешно завершено");
 			}
+			catch (FormatException ex)
+			{
+				AppCMS.ReportCommonError(ex, "Неверный формат суммы выплат.", true, false);
+			}
 			catch (DbException ex)
 			{
 				AppCMS.ReportError(ex, false);
