@@ -29,7 +29,7 @@ namespace TorroRen.Tests
 				new DbMigration(db).Migrate();
 				Assert.Equal("78", TestDb.Scalar("SELECT value FROM metadata WHERE name='Schema.Version'"));
 				Assert.Equal(5L, TestDb.Scalar("SELECT COUNT(*) FROM copyright_types"));
-				Assert.Equal(new[] { 0, 1, 2 }, db.DbPlayerServiceState.GetAvailablePlayerServiceStates().OrderBy(x => x).ToArray());
+				Assert.Equal(new[] { 0, 1, 2, 3, 4 }, db.DbPlayerServiceState.GetAvailablePlayerServiceStates().OrderBy(x => x).ToArray());
 			}
 		}
 
