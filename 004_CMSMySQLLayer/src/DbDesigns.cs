@@ -399,8 +399,8 @@ namespace CMSMySQLLayer
                         while (row.Read())
                         {
                             Guid designGuid;
-                            // URNs that do not parse as a Guid are skipped. The addition history
-                            // below reads them as Guid directly.
+                            // URNs that do not parse as a Guid (tracks added from files) are
+                            // skipped, here and in the addition history below.
                             if (Guid.TryParse(Database.GetString(row, true, "URN"), out designGuid))
                                 yield return new KeyValuePair<Guid, DateTime>(
                                     designGuid, Database.GetDateTime(row, true, "Removed"));
@@ -421,7 +421,9 @@ namespace CMSMySQLLayer
                     using (var row = TryExecuteReader(dbcmd))
                         while (row.Read())
                         {
-                            yield return new KeyValuePair<Guid, DateTime>(Database.GetGuid(row, true, "URN"), Database.GetDateTime(row, true, "Added"));
+                            Guid designGuid;
+                            if (Guid.TryParse(Database.GetString(row, true, "URN"), out designGuid))
+                                yield return new KeyValuePair<Guid, DateTime>(designGuid, Database.GetDateTime(row, true, "Added"));
                         }
                 }
             }

@@ -35,8 +35,8 @@ namespace MediaBaseCommander
             if (columnData != null)
             {
                 columnData.Ignored = true;
-                // Hiding also clears the position to -1; showing the column again does not restore
-                // it.
+                // Hiding also clears the position to -1; showing the column again gives it a new
+                // position after the others.
                 columnData.Index = -1;
             }
 
@@ -49,6 +49,7 @@ namespace MediaBaseCommander
             if (columnData != null)
             {
                 columnData.Ignored = false;
+                columnData.Index = _model.Columns.Max(x => x.Index) + 1;
             }
 
             RefreshView();

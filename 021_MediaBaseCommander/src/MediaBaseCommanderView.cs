@@ -48,7 +48,7 @@ namespace MediaBaseCommander
 		private readonly ListStore _playlistStore = new ListStore(typeof (TrackInfoExCore.TrackInfoCommanderDecorator));
 		private readonly TreeModelFilter _tracksFilter;
 		private readonly TreeModelFilter _playlistFilter;
-		private FilterCriteria _currentFilterCriteria;
+		private FilterCriteria _currentFilterCriteria = new FilterCriteria();
 		private bool _hideRemovedTracks;
 		private bool _hideAlreadyAddedTracks;
 		private bool _hideBrokenTracks;
@@ -1273,6 +1273,11 @@ namespace MediaBaseCommander
 		{
 			buttonClear.Sensitive = false;
 			buttonRefresh.Sensitive = false;
+			foreach (var combo in this.GetAllChildWidgetsOfType<ComboBoxEntry>())
+			{
+				combo.Entry.Text = string.Empty;
+			}
+			datepicker1.Date = new DateTime();
 			_currentFilterCriteria.SetEmpty();
 			AllFilterChanged?.Invoke(sender, AllFilterChanged.CreateArgs(_currentFilterCriteria));
 			buttonClear.Sensitive = true;

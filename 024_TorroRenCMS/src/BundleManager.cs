@@ -96,6 +96,15 @@ namespace TorroRen.CMS
             _logger.Debug("LoadDesigns for bundle {0} done", bundleID);
         }
 
+        /// <summary>
+        /// Registers a playlist created in the console, so its tracks load and save like those of
+        /// the playlists read from the database.
+        /// </summary>
+        public void AddBundle(BundleTreeNode bundle)
+        {
+            _Bundles[bundle.BundleID] = bundle;
+        }
+
         public BundleTreeNode GetBundleByID(Guid bundleID)
         {
             return !_Bundles.ContainsKey(bundleID) ? null : _Bundles[bundleID];

@@ -484,6 +484,19 @@ namespace TorroRen.CMS
 					foreach (string file in chooser.Filenames)
 					{
 						Uri fUri = new Uri(file);
+						if (chooser.Filenames.Length > 1)
+						{
+							// On the pool thread each add is handed to the GTK main thread, which
+							// runs it from the loop below, and the next one waits for it.
+							var added = new System.Threading.ManualResetEvent(false);
+							Application.Invoke((s, a) =>
+							{
+								try { ProcessGetUri(null, PlaylistTree, fUri); }
+								finally { added.Set(); }
+							});
+							added.WaitOne();
+							continue;
+						}
 						ProcessGetUri(null, PlaylistTree, fUri);
 					}
 				};
@@ -494,8 +507,6 @@ namespace TorroRen.CMS
 				{
 					var waitWin = new WaitWindow(false);
 					waitWin.Show();
-					// The worker calls ProcessGetUri, which touches PlaylistTree and the store
-					// from a thread that is not the GTK main thread.
 					IAsyncResult res = doAdds.BeginInvoke(null, null);
 					while (!res.IsCompleted)
 					{
@@ -550,8 +561,8 @@ namespace TorroRen.CMS
 				var presenter = new MediaBaseCommanderPresenter(model, view, AppCMS.BaseMediaUri, AppCMS.CustomPlayerPath);
 				var treeModel = (TreeStore)PlaylistTree.Model;
 				TreeIter selectionCursor;
-				// The selection is captured now and restored after Closed. The iter may no longer
-				// be valid once Update rebuilds the store.
+				// The selection is captured now and restored after Closed, on the playlist's row in
+				// the store that Update rebuilds.
 				bool gotIter = PlaylistTree.Selection.GetSelected(out selectionCursor);
 
 				view.TracksRemoved += (sender, args) =>
@@ -633,8 +644,8 @@ namespace TorroRen.CMS
 							regenDialog.Run();
 							regenDialog.Destroy();
 							ShowRegeneratePlaylistDialog();
-							// Players are flagged for update only after the user has gone through
-							// the selector dialog.
+							// The selector is not modal: every linked player is flagged for the
+							// playlist update at once, whichever players the user picks there.
 							AppCMS.Db.Players.SetUpdatesPlaylistsForBundle(bundle.BundleID);
 						}
 					}
@@ -643,6 +654,18 @@ namespace TorroRen.CMS
 					_logger.Debug("Updating playlist {0} [{1}] done", bundle.Name, bundle.BundleID);
 					//update tracks and selection
 					Update(force: true);
+					treeModel = (TreeStore)PlaylistTree.Model;
+					selectionCursor = TreeIter.Zero;
+					treeModel.Foreach((store, path, iter) =>
+					{
+						var node = store.GetValue(iter, 0) as BundleTreeNode;
+						if (node != null && node.BundleID == bundle.BundleID)
+						{
+							selectionCursor = iter;
+							return true;
+						}
+						return false;
+					});
 					if (gotIter && !selectionCursor.Equals(TreeIter.Zero))
 					{
 						PlaylistTree.Selection.SelectIter(selectionCursor);
@@ -722,6 +745,7 @@ namespace TorroRen.CMS
 			try
 			{
 				AppCMS.Db.Bundles.Insert(node.BundleID, node.Name);
+				AppCMS.Bm.AddBundle(node);
 				string message = string.Format("Добавлен плейлист {0} [{1}]", node.Name, node.BundleID);
 				_logger.Info(message);
 				_logger.Debug("Added playlist {0} [{1}]", node.Name, node.BundleID);
@@ -851,7 +875,11 @@ namespace TorroRen.CMS
 			if (args != null)
 			{
 				TreePath path;
-				if (tree.GetPathAtPos(args.X, args.Y, out path))
+				// The drop point is in widget coordinates, which include the column headers;
+				// GetPathAtPos wants them relative to the rows.
+				int rowsX, rowsY;
+				tree.ConvertWidgetToBinWindowCoords(args.X, args.Y, out rowsX, out rowsY);
+				if (tree.GetPathAtPos(rowsX, rowsY, out path))
 				{
 					getIter = treeStore.GetIter(out insertedPosition, path);
 				}
@@ -927,6 +955,7 @@ namespace TorroRen.CMS
 					try
 					{
 						AppCMS.Db.Bundles.Insert(nodeBundle.BundleID, nodeBundle.Name);
+						AppCMS.Bm.AddBundle(nodeBundle);
 					}
 					catch (DbException ex)
 					{
@@ -1079,7 +1108,8 @@ namespace TorroRen.CMS
 			chooseFolder.AddButton("Открыть", ResponseType.Ok);
 			chooseFolder.SelectMultiple = false;
 			ResponseType result = (ResponseType)chooseFolder.Run();
-			var newPath = chooseFolder.CurrentFolder;
+			// The chosen folder: the one selected in the list or typed, else the one being browsed.
+			var newPath = chooseFolder.Filename;
 			chooseFolder.Destroy();
 
 			if (result == ResponseType.Ok)
