@@ -105,6 +105,14 @@ namespace TorroRen.CMS
             _Bundles[bundle.BundleID] = bundle;
         }
 
+        /// <summary>
+        /// Forgets a playlist deleted in the console, so the list no longer shows it.
+        /// </summary>
+        public void RemoveBundle(Guid bundleID)
+        {
+            _Bundles.Remove(bundleID);
+        }
+
         public BundleTreeNode GetBundleByID(Guid bundleID)
         {
             return !_Bundles.ContainsKey(bundleID) ? null : _Bundles[bundleID];

@@ -1028,6 +1028,7 @@ namespace TorroRen.CMS
 				try
 				{
 					AppCMS.Db.Bundles.Delete(bundle.BundleID);
+					AppCMS.Bm.RemoveBundle(bundle.BundleID);
 				}
 				catch (DbException ex)
 				{
@@ -1047,7 +1048,7 @@ namespace TorroRen.CMS
 			model.IterParent(out selection, iterToDelete);
 			// After removing the last child, the parent playlist stays selected. Otherwise the
 			// next sibling becomes the selection.
-			if (!model.Remove(ref iterToDelete))
+			if (model.Remove(ref iterToDelete))
 			{
 				selection = iterToDelete;
 			}
