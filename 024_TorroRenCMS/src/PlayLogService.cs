@@ -22,7 +22,7 @@ namespace TorroRen.CMS
 				ItemsPerPage = count
 			});
 
-			return Load(playLogEntries.Items);
+			return Load(playLogEntries?.Items);
 		}
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace TorroRen.CMS
 				ItemsPerPage = count
 			});
 
-			return Load(playLogEntries.Items);
+			return Load(playLogEntries?.Items);
 		}
 		
 		public IList<PlayLogViewModel> LoadBetween(Guid playerId, DateTime startDate, DateTime endDate, int count, bool ascending)
@@ -50,7 +50,7 @@ namespace TorroRen.CMS
 				ItemsPerPage = count
 			});
 
-			return Load(playLogEntries.Items);
+			return Load(playLogEntries?.Items);
 		}
 
 		/// <summary>

@@ -27,8 +27,8 @@ namespace OpenXml.TemplateGenerators
         private readonly string _fileName;
 
         /// <summary>
-        /// If no agreement number is set, cell (2,1) keeps its placeholders unchanged, and the
-        /// agreement date is not written either.
+        /// If no agreement number is set, cell (2,1) gets blanks for both the number and the
+        /// agreement date.
         /// </summary>
         private DateTime _agreementDate = DateTime.MinValue;
 
@@ -140,10 +140,15 @@ namespace OpenXml.TemplateGenerators
             var sheet1 = workbook.Worksheet("Лист1");
 
             var value = sheet1.Cell(2, 1).Value.ToString();
-            // The number and the date are substituted together, and only when a number was given.
+            // The number and the date are substituted together when a number was given; without
+            // one both are left as blanks to fill in by hand.
             if (!string.IsNullOrEmpty(_agreementNum))
             {
                 sheet1.Cell(2, 1).SetValue(value.Replace("${AGREEMENT_NUM}", _agreementNum).Replace("${AGREEMENT_DATE}", _agreementDate.ToShortDateString()));
+            }
+            else
+            {
+                sheet1.Cell(2, 1).SetValue(value.Replace("${AGREEMENT_NUM}", "____").Replace("${AGREEMENT_DATE}", "____"));
             }
             value = sheet1.Cell(4, 1).Value.ToString();
             sheet1.Cell(4, 1).SetValue(value.Replace("${REPORT_DATE}", DateTime.Now.ToShortDateString()));

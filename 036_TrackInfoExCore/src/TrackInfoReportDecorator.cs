@@ -142,8 +142,8 @@ namespace TrackInfoExCore
             {
                 return false;
             }
-            // Ordinal, case-sensitive comparison; throws when x has a null Title or Artist.
-            return x.Title.Equals(y.Title) && x.Artist.Equals(y.Artist);
+            // Ordinal, case-sensitive comparison; a null Title or Artist matches only null.
+            return string.Equals(x.Title, y.Title) && string.Equals(x.Artist, y.Artist);
         }
 
         public int GetHashCode(TrackInfoReportDecorator obj)

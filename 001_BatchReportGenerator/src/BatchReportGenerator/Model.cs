@@ -84,7 +84,8 @@ namespace BatchReportGenerator
         
         public async Task<List<TrackInfoReportDecorator>> GetPlayedTracks(Guid playerId, DateTime dateFrom, DateTime dateTo)
         {
-            var playLogData = await Task.Run(() => _db.PlayLogs.GetPlayLogData(playerId, DateTimeUtil.ToTimeT(dateFrom), DateTimeUtil.ToTimeT(dateTo)))
+            // dateTo is the last day of the period: its plays up to 23:59:59 are included.
+            var playLogData = await Task.Run(() => _db.PlayLogs.GetPlayLogData(playerId, DateTimeUtil.ToTimeT(dateFrom), DateTimeUtil.ToTimeT(dateTo.Date.AddDays(1).AddSeconds(-1))))
                 .ConfigureAwait(continueOnCapturedContext: false);
             // Maps each Urn to the number of times it appears in the log in the range, e.g. three
             // entries for one Urn give a count of 3.

@@ -148,12 +148,12 @@ namespace BatchReportGenerator
             }
 
             // Merges tracks with the same title and artist across players. Count becomes the
-            // number of players that played the track, not the sum of their plays.
+            // sum of their plays.
             return playedTracks.SelectMany(x => x).GroupBy(x => x, new TrackInfoReportTitleArtistDecoratorComparer())
                 .Select(x =>
                 {
                     var track = x.First();
-                    track.Count = x.Count();
+                    track.Count = x.Sum(t => t.Count);
                     return track;
                 })
                 .ToList();
