@@ -40,9 +40,9 @@ public class ReportsAndLogsTests
 			: container.AllChildren.Cast<Widget> ().Select (w => Find<T> (w, name)).FirstOrDefault (w => w != null);
 	}
 
-	static void Pump (Func<bool> done)
+	static void Pump (Func<bool> done, int rounds = 1500)
 	{
-		for (int i = 0; i < 1500 && !done (); i++) {
+		for (int i = 0; i < rounds && !done (); i++) {
 			while (Application.EventsPending ())
 				Application.RunIteration ();
 			Thread.Sleep (20);
@@ -128,28 +128,34 @@ public class ReportsAndLogsTests
 		var db = StartConsole ("http://127.0.0.1:18082/api");
 		var pid = Guid.NewGuid ();
 		db.Players.InsertNewPlayer (pid, "1.0", "HW-S1", "MAC-S1");
-		db.Players.UpdatePlayerName (pid, "Магазин \"Север\" " + pid.ToString ("N").Substring (0, 6));
-		var registered = db.Players.GetAllPlayersStats ().Single (p => p.PlayerID == pid).Registered;
+		var tag = pid.ToString ("N").Substring (0, 6);
+		var name = "Магазин \"Север\" " + tag;
+		db.Players.UpdatePlayerName (pid, name);
+		var registered = db.Players.GetAllPlayersStats ().Single (p => p.Name == name).Registered;
 		var dir = Path.Combine (Path.GetTempPath (), "stat-" + Guid.NewGuid ().ToString ("N"));
 		Directory.CreateDirectory (dir);
 		var widget = new PlayerStatWidget ();
 		try {
 			Find<RadioButton> (widget, "EnglishVersionButton").Active = true;
-			// The file chooser's Run loop: pick the folder and name as a user would, then accept.
+			// The file chooser's Run loop: pick the folder and name as a user would, then accept (again until the
+			// chooser has read the folder and closes).
+			int step = 0;
 			GLib.Timeout.Add (200, () => {
 				var chooser = Window.ListToplevels ().OfType<FileChooserDialog> ().FirstOrDefault (w => w.Visible);
 				if (chooser == null)
-					return true;
-				chooser.SetCurrentFolder (dir);
-				chooser.CurrentName = "players.csv";
-				chooser.Respond (ResponseType.Accept);
-				return false;
+					return step == 0;
+				if (step++ == 0) {
+					chooser.SetCurrentFolder (dir);
+					chooser.CurrentName = "players.csv";
+				} else
+					chooser.Respond (ResponseType.Accept);
+				return true;
 			});
 			Find<Button> (widget, "StateSaveButton").Click ();
 
 			var lines = File.ReadAllLines (Path.Combine (dir, "players.csv"));
 			Assert.Equal ("Название плеера,Зарегиcтрирован,Последнее подключение", lines [0]);
-			Assert.Contains ("\"Магазин \"\"Север\"\" " + pid.ToString ("N").Substring (0, 6) + "\"," + registered.ToString ("G") + ","
+			Assert.Contains ("\"Магазин \"\"Север\"\" " + tag + "\"," + registered.ToString ("G") + ","
 				+ DateTime.MinValue.ToString ("G"), lines);
 		} finally {
 			widget.Destroy ();
@@ -198,6 +204,7 @@ public class ReportsAndLogsTests
 			var ok = Find<Button> (view, "buttonOk");
 			ok.Click ();
 			Pump (() => ok.Sensitive);
+			Pump (() => false, 50);   // progress reports still queued on the pool reach the view
 
 			string Cells (string file, string sheet, int first, params int[] columns)
 			{
