@@ -18,7 +18,6 @@ namespace TorroRen.CMS
 			// throws after the row exists.
 			AppCMS.Db.Players.InsertNewPlayer (guid, string.Empty, string.Empty, string.Empty);
 			AppCMS.Db.Players.UpdatePlayerName (guid, playerName);
-			AppCMS.Cm.GetClientByID (clientId);
 			if (clientId == Guid.Empty) {
 				throw new ArgumentNullException ("clientId");
 			}

@@ -270,6 +270,7 @@ namespace TorroRen.CMS
         private void Update()
         {
             FillClientsTreeView();
+            FillUserAccountsTreeView();
             ShowAttribbutesEntry();
             HideAttributesAction();
         }
@@ -315,7 +316,8 @@ namespace TorroRen.CMS
             var client = GetSelectedClient();
             if (client != null)
             {
-                AppCMS.Cm.UpdateClient(client.ClientID, UserEntry.Text, false, false);
+                AppCMS.Cm.UpdateClient(client.ClientID, UserEntry.Text, client.Disabled, ReelAutoconfirmCheckBox.Active);
+                AppCMS.Cm.Update();
                 ShowStatusBar(" Данные сохранены ");
             }
         }

@@ -80,9 +80,8 @@ namespace TorroRen.CMS {
         private void BuildSourceCombobox() {
             var strRenderer = new CellRendererText();
             this.SourceCombobox.PackStart(strRenderer, false);
-            // Column 1 holds the enum value, so the combobox shows the enum object through the
-            // text attribute, not the Russian caption in column 0.
-            this.SourceCombobox.AddAttribute(strRenderer, "text", 1); 
+            // Column 0 holds the Russian caption shown in the list, column 1 the enum value.
+            this.SourceCombobox.AddAttribute(strRenderer, "text", 0); 
             var cmsSourceType = typeof (CmsEventSource);
             var store = new ListStore(typeof (string), cmsSourceType);            
             // Row 0 carries null as its source, which TryGetEventSourceId reads as "no source

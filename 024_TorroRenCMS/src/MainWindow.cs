@@ -295,7 +295,9 @@ namespace TorroRen.CMS
 			_logger.Debug("Adding group {0}", newGroup.Name);
 			// The row is added to the view at position 0 before the database insert. If the insert
 			// fails, the row stays on screen until the next refresh.
-			newGroup.TreePos = _pointsTree.InsertWithValues(parentIter, 0, newGroup);
+			newGroup.TreePos = parentIter.Equals(TreeIter.Zero)
+				? _pointsTree.InsertWithValues(0, newGroup)
+				: _pointsTree.InsertWithValues(parentIter, 0, newGroup);
 			var newGroupPath = _pointsTree.GetPath(newGroup.TreePos);
 			try
 			{
@@ -1945,7 +1947,7 @@ namespace TorroRen.CMS
 			main.Name = "main";
 			main.Spacing = 6;
 
-			UIManager.AddUiFromString("<ui><toolbar name='toolbar1'><toolitem name='cmsCreateNewPlayerAction' action='cmsCreateNewPlayerAction'/><toolitem name='cmsAddGroupAction' action='cmsAddGroupAction'/><toolitem name='cmsRemoveAction' action='cmsRemoveAction'/><toolitem name='cmsGroupWizardAction' action='cmsGroupWizardAction'/><toolitem name='addPlayerWizardAction' action='addPlayerWizardAction'/><toolitem name='generateReportAction' action='generateReportAction'/><toolitem name='cmsRefreshAction' action='cmsRefreshAction'/></toolbar></ui>");
+			UIManager.AddUiFromString("<ui><toolbar name='toolbar1'><toolitem name='cmsCreateNewPlayerAction' action='cmsCreateNewPlayerAction'/><toolitem name='cmsAddGroupAction' action='cmsAddGroupAction'/><toolitem name='cmsRemoveAction' action='cmsRemoveAction'/><toolitem name='undeleteAction' action='undeleteAction'/><toolitem name='cmsGroupWizardAction' action='cmsGroupWizardAction'/><toolitem name='addPlayerWizardAction' action='addPlayerWizardAction'/><toolitem name='generateReportAction' action='generateReportAction'/><toolitem name='cmsRefreshAction' action='cmsRefreshAction'/></toolbar></ui>");
 			toolbar1 = (Gtk.Toolbar) UIManager.GetWidget("/toolbar1");
 			toolbar1.Name = "toolbar1";
 			toolbar1.ShowArrow = false;

@@ -357,7 +357,7 @@ namespace TorroRen.CMS
 			w6.RightAttach = ((uint)(1));
 			w6.XOptions = ((global::Gtk.AttachOptions)((4)));
 			w6.YOptions = ((global::Gtk.AttachOptions)(4));
-			this.groupComboBox = new global::Gtk.ComboBox();
+			this.groupComboBox = global::Gtk.ComboBox.NewText();
 			this.groupComboBox.Name = "groupComboBox";
 			this.PropertiesTable.Add(this.groupComboBox);
 			global::Gtk.Table.TableChild w7 = (global::Gtk.Table.TableChild)this.PropertiesTable[this.groupComboBox];
