@@ -1167,9 +1167,9 @@ namespace TorroRen.CMS
 				else
 				{
 					AppCMS.Db.PointsTree.MovePoint(nodeToMove.PointId, moveDialogModel.DestinationPointId);
-					// When a group moves, every player in every descendant group is moved to the
-					// destination's client as well.
-					nodeToMove.GetAllDescendants()
+					// When a group moves, every player in it and in every descendant group is moved
+					// to the destination's client as well.
+					nodeToMove.GetAllDescendants().Concat(new[] {nodeToMove})
 						.Where(node => node.PointId != Guid.Empty)
 						.SelectMany(point => AppCMS.Db.Players.GetChildrenPlayers(point.PointId))
 						.ToList().ForEach(player => AppCMS.Db.Players.ChangeClient(player.PlayerID, clientId.Value));
