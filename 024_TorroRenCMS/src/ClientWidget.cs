@@ -293,7 +293,8 @@ namespace TorroRen.CMS
                         .Concat(new[] {_node.PointId})
                         .ToList();
 
-                AppCMS.Cm.UpdateClient(_clientid, name, false, true);
+                var client = AppCMS.Cm.GetClientByID(_clientid);
+                AppCMS.Cm.UpdateClient(_clientid, name, client.Disabled, client.ReelAutoconfirm);
                 AppCMS.Cm.SaveChangesForUserGroup(points, _clientid, name);
 
                 string message = string.Format("Обновлены данные клиента для группы {0} [{1}], Name: {2}",

@@ -113,6 +113,16 @@ namespace TorroRen.Tests
 
 		private static ClientsManager Cm() => (ClientsManager)App.GetProperty("Cm", Any).GetValue(null);
 
+		/// <summary>The first row of a list whose column holds the value.</summary>
+		private static TreeIter Find(TreeModel model, int column, object value)
+		{
+			TreeIter iter;
+			model.GetIterFirst(out iter);
+			while (!Equals(model.GetValue(iter, column), value))
+				model.IterNext(ref iter);
+			return iter;
+		}
+
 		/// <summary>Column 0 of every row of a list or tree model.</summary>
 		private static IEnumerable<T> Rows<T>(TreeModel model)
 		{
@@ -356,11 +366,7 @@ namespace TorroRen.Tests
 			F<Entry>(d, "AddressEntry").Text = "Адрес";
 			Assert.True(ok.Sensitive);
 			var playlists = F<ComboBoxEntry>(d, "PlaylistComboBoxEntry");
-			TreeIter iter;
-			playlists.Model.GetIterFirst(out iter);
-			while ((Guid)playlists.Model.GetValue(iter, 2) != bundle)
-				playlists.Model.IterNext(ref iter);
-			playlists.SetActiveIter(iter);
+			playlists.SetActiveIter(Find(playlists.Model, 2, bundle));
 			F<Entry>(d, "TimeToEntry").Text = "09:00";
 			Assert.False(ok.Sensitive);
 			F<Entry>(d, "TimeToEntry").Text = "21:00";
@@ -437,6 +443,27 @@ namespace TorroRen.Tests
 			window.Destroy();
 		}
 
+		// Job 13: on a group's client card, picking another client and saving hands the group's players to it and
+		// keeps that client's own settings.
+		[Fact]
+		public void ClientCard_AssignsGroupToClient_KeepsItsSettings()
+		{
+			var db = Start();
+			var s = Suffix();
+			Guid group = Guid.NewGuid(), oldClient = Guid.NewGuid(), newClient = Guid.NewGuid();
+			db.PointsTree.Insert(group, Guid.Empty, "Точка " + s, false);
+			Cm().InsertClient(oldClient, "Старый " + s, true);
+			Cm().InsertClient(newClient, "Новый " + s, false);
+			var player = Player(db, "Плеер " + s, group, oldClient, DateTime.Now);
+			var card = new ClientWidget(new PointTreeNode(group, null, "Точка " + s));
+			var clients = F<ComboBoxEntry>(card, "ClientComboBoxEntry");
+			clients.SetActiveIter(Find(clients.Model, 1, newClient));
+			Call(card, "OnSaveActionActivated");
+			Assert.Equal(newClient.ToString(), S("SELECT ClientID FROM players WHERE PlayerID = @p0", player.ToString()));
+			Assert.False(Convert.ToBoolean(Db("SELECT ReelAutoconfirm FROM clients WHERE ClientID = @p0", newClient.ToString())));
+			card.Destroy();
+		}
+
 		// Job 14: the journal lists the user events of the chosen source page by page.
 		[Fact]
 		public void Journal_FiltersBySource_PagesThroughEvents()
@@ -450,11 +477,7 @@ namespace TorroRen.Tests
 			}
 			var journal = new JournalWindow();
 			var source = F<ComboBox>(journal, "SourceCombobox");
-			TreeIter iter;
-			source.Model.GetIterFirst(out iter);
-			while ((string)source.Model.GetValue(iter, 0) != "Пользователи")
-				source.Model.IterNext(ref iter);
-			source.SetActiveIter(iter);
+			source.SetActiveIter(Find(source.Model, 0, "Пользователи"));
 			F<SpinButton>(journal, "PageSizeSpinButton").Value = 1;
 			F<Button>(journal, "ApplyButton").Click();
 
