@@ -76,6 +76,7 @@ namespace TorroRen.Tests
 				ab.SetEntryPoint(main);
 				ab.Save(file);
 				AppDomain.CurrentDomain.ExecuteAssembly(System.IO.Path.Combine(dir, file));
+				System.IO.File.Delete(System.IO.Path.Combine(dir, file));
 			}
 			var w = new MainWindow();
 			App.GetField("_mainWin", Any).SetValue(null, w);
