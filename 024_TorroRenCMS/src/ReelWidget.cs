@@ -1078,7 +1078,16 @@ namespace TorroRen.CMS
 			// Apply always inserts a new schedule entry with a fresh ID, leaving existing entries
 			// untouched. Save updates the selected entry instead.
 			var rec = new ReelRecord {ReelRecordID = Guid.NewGuid ()};
-			WriteFieldsToRecord (rec);
+			try
+			{
+				WriteFieldsToRecord (rec);
+			}
+			catch (FormatException formatException)
+			{
+				// A mistyped time is reported and nothing is added.
+				AppCMS.ReportCommonError(formatException);
+				return;
+			}
 		    rec.Archived = false;
 
             var status = string.Format("Сохранение данных ролика {0}", rec.Name);
@@ -1095,8 +1104,10 @@ namespace TorroRen.CMS
             // Five levels up is the enclosing container that is greyed out during the save. The
             // same chain is re-enabled after EndInvoke.
             Parent.Parent.Parent.Parent.Parent.Sensitive = false;
+            var principal = System.Threading.Thread.CurrentPrincipal;
             Func<Exception> insert = () =>
                         {
+                            System.Threading.Thread.CurrentPrincipal = principal;
                             try
                             {
                                 AppCMS.Db.Bundles.UpdateArchive(rec.BundleID, rec.Archived);
@@ -1160,8 +1171,10 @@ namespace TorroRen.CMS
                 Parent.Parent.Parent.Parent.Parent.Sensitive = false;
                 // WriteFieldsToRecord runs inside the delegate, on the pool thread, and reads
                 // widget values from there.
+                var principal = System.Threading.Thread.CurrentPrincipal;
                 Func<Exception> update = () =>
                         {
+                            System.Threading.Thread.CurrentPrincipal = principal;
                             try
                             {
                                 WriteFieldsToRecord(rec);
@@ -1193,7 +1206,8 @@ namespace TorroRen.CMS
 
                 if (ex != null)
                 {
-                    AppCMS.ReportError(ex);
+                    // A mistyped time is reported without quitting; other errors are connection errors.
+                    if (ex is FormatException) AppCMS.ReportCommonError(ex); else AppCMS.ReportError(ex);
                 }
 
                 ScheduleTable.QueueDraw();
@@ -1727,11 +1741,12 @@ namespace TorroRen.CMS
                                 return;
                             }
 
-                            // Only the design's URN is rewritten to point at the new mediabase
-                            // track. The bundle and schedule entries keep their IDs.
-                            design.URN = track.Id.ToString();
-
-                            AppCMS.Db.Designs.UpdateURN(design.Design);
+                            // The design is replaced by the new mediabase track's one (URN, duration,
+                            // checksum) and the bundle takes the track's name, as the form shows. The
+                            // bundle and schedule entries keep their IDs.
+                            AppCMS.Db.Designs.DeleteDesign(design);
+                            design = DesignUtils.DesignUtils.CheckAndCreateDesign(AppCMS.Db, track, reel.BundleID);
+                            AppCMS.Db.Bundles.UpdateName(reel.BundleID, track.FileName);
 
                             var status = string.Format("Для ролика {0} [{1}] (новое имя {2}) обновлён файл: {3}-{4}", _reel.Name, _reel.ReelRecordID, track.FileName, track.Title, track.Artist);
                             _logger.Info(status);
