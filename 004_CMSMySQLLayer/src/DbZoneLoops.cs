@@ -350,10 +350,9 @@ namespace CMSMySQLLayer
                         // Read values
                         while (row.Read())
                         {
-                            // ZoneID is not read here, so the returned loop keeps the default
-                            // ZoneID of a new ZoneLoop.
                             var loop = new ZoneLoop();
                             loop.ZoneLoopID = (Guid)row["ZoneLoopID"];
+                            loop.ZoneID = (Guid)row["ZoneID"];
                             loop.Start = (long)row["Start"];
                             loop.End = (long)row["End"];
                             loop.LengthS = (int)row["LengthS"];

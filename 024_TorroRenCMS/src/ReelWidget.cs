@@ -887,10 +887,8 @@ namespace TorroRen.CMS
 		{
 			if (_activePlayerId != Guid.Empty)
 			{
-			    if (_reel != null)
-			    {
-			        LoadReelList (_reel.BundleID);
-			    }
+			    // With no reel chosen (an empty list, e.g. before a paste) the list still reloads.
+			    LoadReelList (_reel == null ? Guid.Empty : _reel.BundleID);
                 LoadReqsList();
             }
 		}
