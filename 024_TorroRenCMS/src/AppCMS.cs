@@ -201,6 +201,7 @@ namespace TorroRen.CMS
                 DialogFlags.Modal,
                 MessageType.Error,
                 ButtonsType.Close,
+                false,
                 "Ошибка подключения к серверу " + ex.Message + ex.StackTrace);
             md.Run();
             md.Destroy();
