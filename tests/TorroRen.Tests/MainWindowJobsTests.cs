@@ -15,12 +15,22 @@ namespace TorroRen.Tests
 	/// (13) and the journal (14), driven under Xvfb (DISPLAY) against the test database. Modal dialogs are answered
 	/// from a GLib timeout while the program's own Run() waits.
 	/// </summary>
-	public class MainWindowJobsTests
+	public class MainWindowJobsTests : IDisposable
 	{
 		private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 		private static readonly Type App = typeof(MainWindow).Assembly.GetType("TorroRen.CMS.AppCMS");
 
 		private static Exception failure;
+
+		/// <summary>Answers still waiting for a window when a test ends; they must not answer the next test's windows.</summary>
+		private static readonly List<uint> pending = new List<uint>();
+
+		public void Dispose()
+		{
+			foreach (var id in pending)
+				GLib.Source.Remove(id);
+			pending.Clear();
+		}
 
 		private static T F<T>(object o, string name) => (T)o.GetType().GetField(name, Any).GetValue(o);
 
@@ -87,12 +97,16 @@ namespace TorroRen.Tests
 		private static void Answer<T>(Action<T> act, Func<T, bool> when = null) where T : Window
 		{
 			int tries = 0;
-			GLib.Timeout.Add(50, () =>
+			uint id = 0;
+			id = GLib.Timeout.Add(50, () =>
 			{
 				var w = Window.ListToplevels().OfType<T>()
 					.FirstOrDefault(x => x.Visible && !x.Data.ContainsKey("answered") && (when == null || when(x)));
+				if (w == null && ++tries < 200)
+					return true;
+				pending.Remove(id);
 				if (w == null)
-					return ++tries < 200;
+					return false;
 				w.Data["answered"] = true;
 				try
 				{
@@ -104,6 +118,7 @@ namespace TorroRen.Tests
 				}
 				return false;
 			});
+			pending.Add(id);
 		}
 
 		private static void NameDialog(string text) => Answer<Dialog>(d =>
@@ -482,7 +497,8 @@ namespace TorroRen.Tests
 			F<SpinButton>(journal, "PageSizeSpinButton").Value = 1;
 			F<Button>(journal, "ApplyButton").Click();
 
-			var users = Convert.ToInt64(Db("SELECT COUNT(*) FROM user_eventlogs WHERE EventSourceId = 1"));
+			var users = Convert.ToInt64(Db("SELECT COUNT(*) FROM user_eventlogs WHERE EventSourceId = 1 AND @p0 < CreatedTimeUtc AND CreatedTimeUtc < @p1",
+				F<DateTime>(journal, "_startDateTime"), F<DateTime>(journal, "_endDateTime")));
 			Assert.True(users >= 2);
 			Assert.Equal(users.ToString(), F<Label>(journal, "PageNumberLabel").Text);
 			var rows = F<TreeView>(journal, "TreeView");
