@@ -18,7 +18,7 @@ fi
 for s in mediabase:18081 playlogs:18082 crm:18083 geocoding:18084; do
 	if [ -f "stubs/${s%%:*}/server.py" ]; then
 		python3 "stubs/${s%%:*}/server.py" "${s##*:}" >/dev/null 2>&1 & pids+=($!)
+		for i in $(seq 50); do (exec 3<>"/dev/tcp/127.0.0.1/${s##*:}") 2>/dev/null && break; sleep 0.2; done
 	fi
 done
-sleep 1
 dotnet test tests/TorroRen.Tests/TorroRen.Tests.csproj --no-build -nologo "$@"
