@@ -8,6 +8,7 @@ using GMap.NET.GtkSharp;
 using Gtk;
 using TorroRen.CMS;
 using Xunit;
+using static TorroRen.Tests.Widgets;
 
 namespace TorroRen.Tests
 {
@@ -18,15 +19,6 @@ namespace TorroRen.Tests
 	public class AddressTests
 	{
 		private static readonly Type AppCms = typeof(PlayerWidget).Assembly.GetType("TorroRen.CMS.AppCMS");
-
-		private static T Find<T>(Widget root, string name) where T : Widget
-		{
-			if (root.Name == name && root is T)
-				return (T)root;
-			var container = root as Container;
-			return container == null ? null
-				: container.AllChildren.Cast<Widget>().Select(w => Find<T>(w, name)).FirstOrDefault(w => w != null);
-		}
 
 		/// <summary>
 		/// The CRM and geocoder AppCMS sets up at start, a player named <paramref name="name"/> and its card

@@ -9,6 +9,7 @@ using DbLayer.DTO;
 using Gtk;
 using TorroRen.CMS;
 using Xunit;
+using static TorroRen.Tests.Widgets;
 
 namespace TorroRen.Tests
 {
@@ -18,15 +19,6 @@ namespace TorroRen.Tests
 	public class ConsoleStartTests
 	{
 		private static readonly Assembly Cms = typeof(LoginWindow).Assembly;
-
-		private static T Find<T>(Widget root, string name) where T : Widget
-		{
-			if (root.Name == name && root is T)
-				return (T)root;
-			var container = root as Container;
-			return container == null ? null
-				: container.AllChildren.Cast<Widget>().Select(w => Find<T>(w, name)).FirstOrDefault(w => w != null);
-		}
 
 		private static string Run(string file, string args)
 		{

@@ -9,6 +9,7 @@ using Playlist.Data;
 using TorroRen.CMS;
 using TorroRen.CMS.StateProviders;
 using Xunit;
+using static TorroRen.Tests.Widgets;
 
 namespace TorroRen.Tests
 {
@@ -20,15 +21,6 @@ namespace TorroRen.Tests
 	public class PlayerCardTests
 	{
 		private static readonly Type AppCms = typeof(PlayerWidget).Assembly.GetType("TorroRen.CMS.AppCMS");
-
-		private static T Find<T>(Widget root, string name) where T : Widget
-		{
-			if (root.Name == name && root is T)
-				return (T)root;
-			var container = root as Container;
-			return container == null ? null
-				: container.AllChildren.Cast<Widget>().Select(w => Find<T>(w, name)).FirstOrDefault(w => w != null);
-		}
 
 		private static T Field<T>(object widget, string name)
 		{

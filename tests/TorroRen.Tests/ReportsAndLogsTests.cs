@@ -17,6 +17,7 @@ using TorroRen.Tests;
 using TrackInfoExCore;
 using Xunit;
 using PlayLog = TorroRen.CMS.PlayLog;
+using static TorroRen.Tests.Widgets;
 
 // Jobs 15, 17 and 18 as the console joins them: the play-log tab (PlayLog over PlayLogService, 023 and the stand-in on
 // 127.0.0.1:18082, names from the database and the MediaBase stand-in on :18081), the player statistics CSV export and the
@@ -30,15 +31,6 @@ public class ReportsAndLogsTests
 	static readonly Type App = typeof (PlayLog).Assembly.GetType ("TorroRen.CMS.AppCMS");
 
 	static long TimeT (DateTime utc) => (long)(utc - new DateTime (1970, 1, 1)).TotalSeconds;
-
-	static T Find<T> (Widget root, string name) where T : Widget
-	{
-		if (root.Name == name && root is T)
-			return (T)root;
-		var container = root as Container;
-		return container == null ? null
-			: container.AllChildren.Cast<Widget> ().Select (w => Find<T> (w, name)).FirstOrDefault (w => w != null);
-	}
 
 	static void Pump (Func<bool> done, int rounds = 1500)
 	{
