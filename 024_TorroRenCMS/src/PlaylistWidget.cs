@@ -477,14 +477,15 @@ namespace TorroRen.CMS
 			if (chooser.Run() == (int)ResponseType.Accept)
 			{
 				_lastFolder = chooser.CurrentFolder;
+				string[] files = ChosenFiles(chooser);
 				// Tracks are added one by one, each at the current drop target or selection, so
 				// each one goes through GetDropTarget again.
 				System.Action doAdds = () =>
 				{
-					foreach (string file in chooser.Filenames)
+					foreach (string file in files)
 					{
 						Uri fUri = new Uri(file);
-						if (chooser.Filenames.Length > 1)
+						if (files.Length > 1)
 						{
 							// On the pool thread each add is handed to the GTK main thread, which
 							// runs it from the loop below, and the next one waits for it.
@@ -503,7 +504,7 @@ namespace TorroRen.CMS
 				// For more than one file, the adds run on a pool thread while this loop pumps GTK
 				// events so the window keeps repainting. This loop busy-waits on the CPU until the
 				// work finishes.
-				if (chooser.Filenames.Length > 1)
+				if (files.Length > 1)
 				{
 					var waitWin = new WaitWindow(false);
 					waitWin.Show();
@@ -524,6 +525,26 @@ namespace TorroRen.CMS
 				}
 			}
 			chooser.Destroy();
+		}
+
+		[System.Runtime.InteropServices.DllImport("libgtk-x11-2.0.so.0")]
+		static extern IntPtr gtk_file_chooser_get_filenames(IntPtr chooser);
+
+		[System.Runtime.InteropServices.DllImport("libglib-2.0.so.0")]
+		static extern void g_slist_free(IntPtr list);
+
+		/// <summary>
+		/// The chosen files, read once from GTK's own list. FileChooser.Filenames of GTK# 2.12 hands back a
+		/// list that its finalizer frees a second time, which aborts the program later.
+		/// </summary>
+		static string[] ChosenFiles(FileChooserDialog chooser)
+		{
+			var files = new List<string>();
+			IntPtr list = gtk_file_chooser_get_filenames(chooser.Handle);
+			for (IntPtr node = list; node != IntPtr.Zero; node = System.Runtime.InteropServices.Marshal.ReadIntPtr(node, IntPtr.Size))
+				files.Add(GLib.Marshaller.FilenamePtrToStringGFree(System.Runtime.InteropServices.Marshal.ReadIntPtr(node)));
+			g_slist_free(list);
+			return files.ToArray();
 		}
 
 		void OnFindActionActivated(object sender, EventArgs e)

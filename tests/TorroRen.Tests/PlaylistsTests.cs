@@ -94,8 +94,8 @@ namespace TorroRen.Tests
 			return new Uri(path);
 		}
 
-		// Job 11: a playlist added on the tab gets files added one after another; the database keeps them in the
-		// order the tab shows, and the playlist is known to the playlist manager.
+		// Job 11: a playlist added on the tab gets files added from the chooser, one and then two at once; the database
+		// keeps them in the order the tab shows, and the playlist is known to the playlist manager.
 		[Fact]
 		public void Playlist_AddedAndFilledFromFiles_StoredInShownOrder()
 		{
@@ -111,13 +111,34 @@ namespace TorroRen.Tests
 				var bundleId = ((BundleTreeNode)model.GetValue(iter, 0)).BundleID;
 				Assert.Equal("Плейлист", db.Bundles.GetBundle(bundleId).Name);
 
+				// "Добавить из файлов": the chooser is shown the folder of the files (one folder each call), and once it
+				// has read it, all its files are selected and accepted.
+				void AddFromFiles(params Uri[] files)
+				{
+					string dir = Path.GetDirectoryName(files[0].LocalPath);
+					GLib.Timeout.Add(100, () =>
+					{
+						var chooser = Window.ListToplevels().OfType<FileChooserDialog>().FirstOrDefault(w => w.Visible);
+						if (chooser == null)
+							return true;
+						if (chooser.CurrentFolder != dir)
+							chooser.SetCurrentFolder(dir);
+						chooser.SelectAll();
+						if (chooser.Filename == null)
+							return true;
+						chooser.Respond(ResponseType.Accept);
+						return false;
+					});
+					Call(tab, "AddTracksFromFiles");
+				}
 				string folder = Guid.NewGuid().ToString("N");
-				Call(tab, "ProcessGetUri", null, tree, TrackFile(folder, "утро.wav"));
+				AddFromFiles(TrackFile(folder, "утро.wav"));
 				tree.Selection.SelectIter(Row(tab, bundleId));
-				Call(tab, "ProcessGetUri", null, tree, TrackFile(folder, "вечер.wav"));
+				folder = Guid.NewGuid().ToString("N");
+				AddFromFiles(TrackFile(folder, "вечер.wav"), TrackFile(folder, "ночь.wav"));
 
 				var shown = TrackRows(tab, Row(tab, bundleId));
-				Assert.Equal(2, shown.Length);
+				Assert.Equal(3, shown.Length);
 				Assert.Equal(shown.Select((urn, i) => i + ":" + urn), StoredTracks(db, bundleId));
 				var manager = (BundleManager)typeof(PlaylistWidget).Assembly.GetType("TorroRen.CMS.AppCMS")
 					.GetField("_bm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

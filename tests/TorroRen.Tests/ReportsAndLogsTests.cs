@@ -156,7 +156,8 @@ public class ReportsAndLogsTests
 	}
 
 	// Job 18: the wizard as the main window opens it for a group; both workbooks count every play of the checked players
-	// (summed over players, the last day of the period included, adverts left out).
+	// (summed over players, the last day of the period included, adverts left out). Each run, also one with no player
+	// ticked, ends with the dialog usable and the final status shown.
 	[Fact]
 	public void BatchReport_WizardWritesSummedPlaysOfThePeriod ()
 	{
@@ -194,9 +195,15 @@ public class ReportsAndLogsTests
 			Find<QSWidgetLib.DatePicker> (view, "datepickerTo").Date = new DateTime (2031, 1, 31);
 			Find<ToggleButton> (view, "toggleSelectAll").Active = true;
 			var ok = Find<Button> (view, "buttonOk");
-			ok.Click ();
-			Pump (() => ok.Sensitive);
-			Pump (() => false, 50);   // progress reports still queued on the pool reach the view
+			var status = Find<Label> (view, "labelStatus");
+			void Run ()
+			{
+				status.Text = "";
+				ok.Click ();
+				Pump (() => ok.Sensitive && status.Text != "");
+				Assert.Equal ("Операция успешно завершена", status.Text);   // the final status is the last one shown
+			}
+			Run ();
 
 			string Cells (string file, string sheet, int first, params int[] columns)
 			{
@@ -209,6 +216,9 @@ public class ReportsAndLogsTests
 				Cells ("Отчет ВОИС КИМ - 1.1.2031-31.1.2031.xlsx", "Лист1", 14, 1, 3, 5));
 			Assert.Equal ("Morning Coffee|1|инстр.;Летний вечер|4|песн.;||",
 				Cells ("Отчет РАО - 1.1.2031-31.1.2031.xlsx", "Лист2", 8, 1, 4, 5));
+
+			Find<ToggleButton> (view, "toggleSelectAll").Active = false;   // no player ticked: empty workbooks, dialog usable
+			Run ();
 		} finally {
 			view?.Destroy ();
 			Directory.SetCurrentDirectory (cwd);

@@ -18,7 +18,7 @@ using EventArgs = System.EventArgs;
 
 namespace BatchReportGenerator
 {
-    public class Presenter : IDisposable
+    public class Presenter : IDisposable, IProgress<Tuple<double, string>>
     {
         private IModel _model;
         private IView _view;
@@ -32,7 +32,7 @@ namespace BatchReportGenerator
         {
             _model = new Model(db, mb, players);
             _view = new View();
-            _progress = new Progress<Tuple<double, string>>(ReportProgress);
+            _progress = this;
         }
 
         public async Task Initialize()
@@ -212,9 +212,11 @@ namespace BatchReportGenerator
         }
 
         /// <summary>
-        /// Progress was created on the thread that built the presenter, so these view updates are
-        /// posted to that context.
+        /// Reports reach the view at once and in the order made (GTK# 2 has no synchronization
+        /// context to post them to); the view hands them on to the GTK thread.
         /// </summary>
+        void IProgress<Tuple<double, string>>.Report(Tuple<double, string> progress) => ReportProgress(progress);
+
         private void ReportProgress(Tuple<double, string> progress)
         {
             _view.PercentText = progress.Item1;

@@ -279,26 +279,31 @@ namespace BatchReportGenerator
 		public event EventHandler<EventArgs<DateTime>> DateToChanged = delegate { };
 
 		/// <summary>
-		/// While generating only Cancel stays usable; EnableControls restores the opposite state.
+		/// While generating only Cancel stays usable; EnableControls restores the opposite state. Both are
+		/// handed to the GTK thread, as the presenter may call them from a background task.
 		/// </summary>
 		public void DisableControls ()
 		{
-			datepickerTo.Sensitive=datepickerFrom.Sensitive=false;
-			buttonOk.Sensitive=false;
-			entryPlayersFilter.Sensitive=false;
-			toggleRaoAll.Sensitive=toggleSelectAll.Sensitive=toggleVoisAll.Sensitive=false;
-			treeview1.Sensitive=false;
-			buttonCancel.Sensitive=true;
+			Gtk.Application.Invoke (delegate {
+				datepickerTo.Sensitive=datepickerFrom.Sensitive=false;
+				buttonOk.Sensitive=false;
+				entryPlayersFilter.Sensitive=false;
+				toggleRaoAll.Sensitive=toggleSelectAll.Sensitive=toggleVoisAll.Sensitive=false;
+				treeview1.Sensitive=false;
+				buttonCancel.Sensitive=true;
+			});
 		}
 
 		public void EnableControls ()
 		{
-			datepickerTo.Sensitive=datepickerFrom.Sensitive=true;
-			buttonOk.Sensitive=true;
-			entryPlayersFilter.Sensitive=true;
-			toggleRaoAll.Sensitive=toggleSelectAll.Sensitive=toggleVoisAll.Sensitive=true;
-			treeview1.Sensitive=true;
-			buttonCancel.Sensitive=false;
+			Gtk.Application.Invoke (delegate {
+				datepickerTo.Sensitive=datepickerFrom.Sensitive=true;
+				buttonOk.Sensitive=true;
+				entryPlayersFilter.Sensitive=true;
+				toggleRaoAll.Sensitive=toggleSelectAll.Sensitive=toggleVoisAll.Sensitive=true;
+				treeview1.Sensitive=true;
+				buttonCancel.Sensitive=false;
+			});
 		}
 	}
 }
