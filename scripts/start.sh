@@ -6,7 +6,8 @@
 # Brings up the private MariaDB on 127.0.0.1:33062 (scripts/mariadb.sh; it stays up after the console closes,
 # stop it with scripts/mariadb.sh stop 33062), the stand-in servers of stubs/ that exist (MediaBase :18081,
 # play logs :18082, CRM :18083, geocoding :18084), Xvfb :99 when there is no DISPLAY, then runs
-# mono TorroRen.CMS.exe from the build output. The console brings the schema up to date when it connects.
+# mono TorroRen.CMS.exe from the build output under the ru_RU.UTF-8 locale (scripts/install.sh makes it). The
+# console brings the schema up to date when it connects.
 # The stand-in servers and Xvfb started here are stopped when the console exits.
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -35,4 +36,4 @@ if [ -z "${DISPLAY:-}" ]; then
 	sleep 1
 fi
 cd "$BIN"
-mono TorroRen.CMS.exe "$@"
+LANG=ru_RU.UTF-8 LC_ALL=ru_RU.UTF-8 mono TorroRen.CMS.exe "$@"

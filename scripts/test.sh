@@ -21,4 +21,5 @@ for s in mediabase:18081 playlogs:18082 crm:18083 geocoding:18084; do
 		for i in $(seq 50); do (exec 3<>"/dev/tcp/127.0.0.1/${s##*:}") 2>/dev/null && break; sleep 0.2; done
 	fi
 done
-dotnet test tests/TorroRen.Tests/TorroRen.Tests.csproj --no-build -nologo "$@"
+# The tests run under the Russian culture the program is written for (scripts/install.sh makes the locale).
+LANG=ru_RU.UTF-8 LC_ALL=ru_RU.UTF-8 dotnet test tests/TorroRen.Tests/TorroRen.Tests.csproj --no-build -nologo "$@"

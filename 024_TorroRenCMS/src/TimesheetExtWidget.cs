@@ -1331,7 +1331,7 @@ namespace TorroRen.CMS
         {
             _updatingDays = true;
             //если не определили - выставим все
-            if (_weekDays == DaysOfTheWeek.None) _weekDays = DaysOfTheWeek.All;
+            if (_weekDays == DaysOfTheWeek.Zero) _weekDays = DaysOfTheWeek.All;
             toggleMo.Active = _weekDays.HasFlag(DaysOfTheWeek.Monday);
             toggleTu.Active = _weekDays.HasFlag(DaysOfTheWeek.Tuesday);
             toggleWe.Active = _weekDays.HasFlag(DaysOfTheWeek.Wednesday);

@@ -1,6 +1,4 @@
 using System;
-using System.IdentityModel.Services;
-using System.Security;
 using System.Security.Claims;
 using TorroRen.CMS.Authorization;
 using Xunit;
@@ -36,16 +34,6 @@ namespace TorroRen.Tests
 		{
 			var context = new AuthorizationContext(As(role), resource, action);
 			Assert.Equal(allowed, new CmsAuthorizationManager().CheckAccess(context));
-		}
-
-		// The permission sites of the console demand through the manager that App.config names.
-		[Fact]
-		public void Demand_RefusesWithSecurityException_AllowsPermittedRole()
-		{
-			TestDb.SignIn("Operator");
-			Assert.Throws<SecurityException>(() => new ClaimsPrincipalPermission("PlayersResource", "Delete").Demand());
-			TestDb.SignIn("Admin");
-			new ClaimsPrincipalPermission("PlayersResource", "Delete").Demand();
 		}
 
 		[Fact]

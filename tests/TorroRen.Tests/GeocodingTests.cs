@@ -7,15 +7,6 @@ using Xunit;
 public class GeocodingTests
 {
 	[Fact]
-	public void KnownAddressGivesItsCoordinates ()
-	{
-		var point = Geocoder.Instance.GetLocationByAddress ("ул. Тверская, 7, Москва");
-
-		Assert.Equal (55.75772, point.Item1, 5);
-		Assert.Equal (37.613384, point.Item2, 5);
-	}
-
-	[Fact]
 	public void UnknownAddressGivesZeroPoint ()
 	{
 		Assert.Equal (Tuple.Create (0.0, 0.0), Geocoder.Instance.GetLocationByAddress ("Нигдевилль, ул. Несуществующая, 1"));

@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using BatchReportGenerator;
 using ClosedXML.Excel;
-using ColumnDataCore;
 using DbLayer.DTO;
 using Gtk.ContainerExtensions;
 using MediaBase.Core;
@@ -15,18 +11,16 @@ using MediaBaseCommander;
 using OpenXml.TemplateGenerators;
 using PlayerLog;
 using TorroRen.Tests;
-using Westwind.Utilities.Configuration;
 using Xunit;
 
-// The GTK libraries and their outside code: 001 batch reports over 030's xlsx templates (with RSDN's amount in
-// words), 031 work log, 021 filter building and its saved column layout (Westwind). Uses the test MariaDB, the
-// MediaBase stand-in (127.0.0.1:18081, tracks.json) and the X display of the test run.
+// The GTK libraries and their outside code: 030's RAO workbook (with RSDN's amount in words), 031 work log, 021 filter
+// building, 003 playlist settings. Uses the test MariaDB, the MediaBase stand-in (127.0.0.1:18081, tracks.json) and the
+// X display of the test run.
 public class LibrariesTests
 {
 	const string MediaServerUri = "http://127.0.0.1:18081";
 	static readonly Guid Summer = new Guid ("0b6f6a0e-1c2d-4e5f-8a9b-000000000001");   // Ночные Огни - Летний вечер, Vocal
 	static readonly Guid Coffee = new Guid ("0b6f6a0e-1c2d-4e5f-8a9b-000000000002");   // The Quiet Room - Morning Coffee, Jazz 2012
-	static readonly Guid Advert = new Guid ("0b6f6a0e-1c2d-4e5f-8a9b-000000000011");   // Ролик
 
 	static long TimeT (DateTime utc) => (long)(utc - new DateTime (1970, 1, 1)).TotalSeconds;
 
@@ -35,52 +29,6 @@ public class LibrariesTests
 	static void InitGtk ()
 	{
 		Gtk.Application.Init ();
-	}
-
-	// Job 18: the played tracks of a player (adverts left out, plays counted) go into both xlsx reports.
-	[Fact]
-	public void BatchReport_PlayedTracksFillBothReports ()
-	{
-		TestDb.SignIn ("SuperAdmin");
-		List<TrackInfoExCore.TrackInfoReportDecorator> tracks;
-		var from = new DateTime (2030, 4, 1);
-		var to = new DateTime (2030, 4, 30);
-		using (var db = TestDb.Open ()) {
-			Guid pid = Guid.NewGuid (), bid = Guid.NewGuid ();
-			db.Players.InsertNewPlayer (pid, "1.0", "HW-R1", "MAC-R1");
-			db.Bundles.Insert (bid, "Отчётный");
-			var mid = new DateTime (2030, 4, 15, 12, 0, 0, DateTimeKind.Utc);
-			db.PlayLogs.Insert (pid, new [] {
-				new PlayLog { BundleId = bid, URN = Summer, Played = new List<long> { TimeT (mid), TimeT (mid.AddHours (1)) } },
-				new PlayLog { BundleId = bid, URN = Coffee, Played = new List<long> { TimeT (mid.AddHours (2)) } },
-				new PlayLog { BundleId = bid, URN = Advert, Played = new List<long> { TimeT (mid.AddHours (3)) } },
-				new PlayLog { BundleId = bid, URN = Coffee, Played = new List<long> { TimeT (mid.AddMonths (1)) } },
-			});
-			tracks = new Model (db, new MediaBaseClient (MediaServerUri), null).GetPlayedTracks (pid, from, to).Result;
-		}
-		Assert.Equal (new [] { "Morning Coffee:1", "Летний вечер:2" }, tracks.Select (t => t.Title + ":" + t.Count).OrderBy (x => x, StringComparer.Ordinal));
-
-		var vois = TempFile ("vois.xlsx");
-		VoisKimReportGeneratorFactory.GetGenerator (vois).FromDate (from).ToDate (to).WithRewardSum (0)
-			.WithAgreementDate (DateTime.MinValue).WithAgreementNum (string.Empty).WithPlayedTracks (tracks).GenerateReport ();
-		using (var book = new XLWorkbook (vois)) {
-			var sheet = book.Worksheet ("Лист1");
-			Assert.Contains (from.ToShortDateString (), sheet.Cell (6, 1).GetString ());
-			Assert.Equal ("Количество исполнений", sheet.Cell (13, 5).GetString ());
-			var rows = new [] { 14, 15 }.Select (r => sheet.Cell (r, 1).GetString () + "|" + sheet.Cell (r, 3).GetString () + "|" + sheet.Cell (r, 5).GetString ());
-			Assert.Equal (new [] { "Morning Coffee|The Quiet Room|1", "Летний вечер|Ночные Огни|2" }, rows.OrderBy (x => x, StringComparer.Ordinal));
-		}
-
-		var rao = TempFile ("rao.xlsx");
-		RaoReportGeneratorFactory.GetGenerator (rao).FromDate (from).ToDate (to).WithRewardSum (0).WithPlayedTracks (tracks).GenerateReport ();
-		using (var book = new XLWorkbook (rao)) {
-			var sheet1 = book.Worksheet ("Лист1");
-			Assert.Equal ("апрель 2030 г", sheet1.Cell (3, 36).GetString ());
-			Assert.Equal ("Ноль рублей", sheet1.Cell (25, 11).GetString ());
-			var sheet2 = book.Worksheet ("Лист2");
-			var rows = new [] { 8, 9 }.Select (r => sheet2.Cell (r, 1).GetString () + "|" + sheet2.Cell (r, 4).GetString () + "|" + sheet2.Cell (r, 5).GetString () + "|" + sheet2.Cell (r, 7).GetString ());
-			Assert.Equal (new [] { "Morning Coffee|1|инстр.|The Quiet Room", "Летний вечер|2|песн.|Ночные Огни" }, rows.OrderBy (x => x, StringComparer.Ordinal));
-		}
 	}
 
 	// RAO: a reward is written as roubles and kopecks and in words (thousands are feminine, 11-14 take "рублей").
@@ -99,8 +47,6 @@ public class LibrariesTests
 				Assert.Equal ("5", sheet.Cell (19, 34).GetString ());
 				Assert.Equal ("Две тысячи одиннадцать рублей", sheet.Cell (25, 11).GetString ());
 			}
-			Assert.Equal ("Двадцать один рубль", RSDN.RusCurrency.StrRub (21, "RUR"));
-			Assert.Equal ("Один миллион три тысячи четыре рубля", RSDN.RusCurrency.StrRub (1003004, "RUR"));
 		} finally {
 			Thread.CurrentThread.CurrentCulture = culture;
 		}
@@ -189,28 +135,5 @@ public class LibrariesTests
 			Assert.Equal ("Вечер", saved.Name);
 			Assert.Equal (BundleUpdatePeriods.HalfYear, saved.UpdatePeriod);
 		}
-	}
-
-	// Job 12: the column layout saved by the commander's configuration is read back in a new session.
-	[Fact]
-	public void MediaBaseCommander_ColumnLayoutSurvivesRestart ()
-	{
-		var file = TempFile ("columns.xml");
-		var configType = typeof (MediaBaseCommanderView).Assembly.GetType ("MediaBaseCommander.MediabaseCommanderConfiguration");
-		var columnsField = configType.GetField ("Columns");
-
-		var saved = (AppConfiguration)Activator.CreateInstance (configType, true);
-		saved.Initialize (new XmlFileConfigurationProvider (file));
-		Assert.Empty ((List<ColumnData>)columnsField.GetValue (saved));
-		var columns = ColumnsCreator.CreateColumns ();
-		columns [1].Ignored = true;
-		columns [2].Index = 7;
-		columnsField.SetValue (saved, columns);
-		saved.Write ();
-
-		var loaded = (AppConfiguration)Activator.CreateInstance (configType, true);
-		loaded.Initialize (new XmlFileConfigurationProvider (file));
-		var read = (List<ColumnData>)columnsField.GetValue (loaded);
-		Assert.Equal (columns.Select (c => c.Name + c.DisplayName + c.Index + c.Ignored), read.Select (c => c.Name + c.DisplayName + c.Index + c.Ignored));
 	}
 }

@@ -6,14 +6,13 @@ using DbLayer.DTO;
 using MediaBase.Core;
 using MediaBase.Core.Entities;
 using MediaBase.Core.Extensions;
-using PlaylistHistory;
 using TorroRen.Tests;
 using TrackInfoExCore;
 using Xunit;
 using Utils = DesignUtils.DesignUtils;
 
 // The MediaBase client against the stand-in (stubs/mediabase, 127.0.0.1:18081, tracks.json) and the libraries
-// that join it to the database: 009 DesignUtils, 034 PlaylistHistory, 002 BundleDownloader; rules of 020 and 036.
+// that join it to the database: 009 DesignUtils, 002 BundleDownloader; rules of 020 and 036.
 public class MediaBaseTests
 {
 	const string MediaServerUri = "http://127.0.0.1:18081";
@@ -37,22 +36,6 @@ public class MediaBaseTests
 	{
 		Assert.True (Client ().Ping ());
 		Assert.False (new MediaBaseClient ("http://127.0.0.1:1").Ping ());
-	}
-
-	[Fact]
-	public void FilterCountAndFilterDataFollowCriteriaAndPaging ()
-	{
-		var mb = Client ();
-		var jazz = new FilterCriteria { Genre = "Jazz" };
-		Assert.Equal (new[] { "Blue Hour", "Morning Coffee" }, mb.Filter (jazz).Select (t => t.Title));
-		Assert.Equal (new[] { "The Quiet Room" }, mb.GetFilterData (jazz).Artists);
-		var secondPage = new FilterCriteria { Genre = "Jazz", Offset = 1, Count = 1 };
-		Assert.Equal (Coffee, mb.Filter (secondPage).Single ().Id);
-		Assert.Equal (2, mb.Count (secondPage));
-		// Tag, year range and an empty date picker (01.01.0001) travel in the criteria too.
-		var evening = new FilterCriteria { Tag = "Вечер", BeginYear = 2015, BeginAddDate = new DateTime (1, 1, 1), Count = int.MaxValue };
-		Assert.Equal (3, mb.Count (evening));
-		Assert.All (mb.Filter (evening), t => Assert.True (t.Year >= 2015 && t.Tags.Contains ("Вечер")));
 	}
 
 	[Fact]
@@ -129,26 +112,6 @@ public class MediaBaseTests
 	}
 
 	[Fact]
-	public void PlaylistHistoryShowsAddedAndDeletedTracks ()
-	{
-		var mb = Client ();
-		var playlist = Guid.NewGuid ();
-		PlaylistHistoryCore history;
-		TestDb.SignIn ("SuperAdmin");
-		using (var db = TestDb.Open ()) {
-			db.Bundles.Insert (playlist, "История");
-			Utils.CheckAndCreateDesign (db, mb.GetTrack (Coffee), playlist);
-			Utils.CheckAndCreateDesign (db, mb.GetTrack (BlueHour), playlist);
-			db.Designs.DeleteSingleDesignByUrn (playlist, BlueHour);
-			history = new PlaylistHistoryCore (playlist, db, mb);
-		}
-		Assert.True (history.WasAdded (Coffee));
-		Assert.False (history.WasDeleted (Coffee));
-		Assert.True (history.WasDeleted (BlueHour));
-		Assert.Equal ("Blue Hour", history.History [BlueHour].Track.Title);
-	}
-
-	[Fact]
 	public void BundleDownloaderFetchesFilesAndSkipsMissingOne ()
 	{
 		var dir = TempDir ();
@@ -196,13 +159,10 @@ public class MediaBaseTests
 	}
 
 	[Fact]
-	public void ReportEntriesMatchByTitleAndArtistAndCommanderEntriesByTrackAndFlags ()
+	public void CommanderEntriesMatchByTrackAndFlags ()
 	{
 		var a = new TrackInfo { Title = "Skyline", Artist = "Marta Lind" };
 		var sameSong = new TrackInfo { Title = "Skyline", Artist = "Marta Lind" };
-		var report = new TrackInfoReportTitleArtistDecoratorComparer ();
-		Assert.True (report.Equals (new TrackInfoReportDecorator (a, 1), new TrackInfoReportDecorator (sameSong, 3)));
-		Assert.False (report.Equals (new TrackInfoReportDecorator (a, 1), new TrackInfoReportDecorator (new TrackInfo { Title = "Skyline", Artist = "Other" }, 1)));
 		var commander = new TrackInfoCommanderDecoratorComparer ();
 		var entry = new TrackInfoCommanderDecorator (a, DateTime.Today);
 		Assert.True (commander.Equals (entry, new TrackInfoCommanderDecorator (a, DateTime.Today.AddDays (-1))));

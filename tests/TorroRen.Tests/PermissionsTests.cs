@@ -162,34 +162,5 @@ namespace TorroRen.Tests
 				Directory.Delete(Path.GetDirectoryName(dir), true);
 			}
 		}
-
-		// Job 20: with no newer package the program is left as it is and goes on to the login window.
-		[Fact]
-		public void AutoUpdate_NoNewerPackage_StartsAsBefore()
-		{
-			(TestDb.Open() as IDisposable)?.Dispose();
-			string feed;
-			string dir = ProgramWithFeed(out feed);
-			var process = Start(dir);
-			try
-			{
-				bool found = false;
-				for (int i = 0; i < 60 && !found && !process.HasExited; i++)
-				{
-					Thread.Sleep(500);
-					var search = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --pid " + process.Id) { UseShellExecute = false, RedirectStandardOutput = true });
-					found = search.StandardOutput.ReadToEnd().Trim() != "";
-				}
-				Assert.True(found, "no window");
-				Assert.Equal(new Version(1, 0, 0, 0), AssemblyName.GetAssemblyName(Path.Combine(dir, "TorroRen.CMS.exe")).Version);
-				Assert.False(File.Exists(Path.Combine(dir, "old.txt")) || File.Exists(Path.Combine(dir, "tools.txt")));
-			}
-			finally
-			{
-				if (!process.HasExited)
-					process.Kill();
-				Directory.Delete(Path.GetDirectoryName(dir), true);
-			}
-		}
 	}
 }

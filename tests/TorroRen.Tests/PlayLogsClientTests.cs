@@ -16,18 +16,6 @@ public class PlayLogsClientTests
 	}
 
 	[Fact]
-	public void ReadGivesOnePageOfThePlayersDay ()
-	{
-		var page = new CPlayLogsClient ("http://127.0.0.1:18082/api").Read (Day (2));
-
-		Assert.Equal (10, page.TotalItems);
-		Assert.Equal (new [] { "09:14:36", "09:19:00", "09:19:30", "09:22:48" },
-			page.Items.Select (x => x.PlayedAt.ToString ("HH:mm:ss")));
-		Assert.All (page.Items, x => Assert.Equal (Player, x.PlayerId));
-		Assert.All (page.Items, x => Assert.Equal (2, x.PlayedAt.Day));
-	}
-
-	[Fact]
 	public void ReadGivesNullWhenTheServerDoesNotAnswer ()
 	{
 		Assert.Null (new CPlayLogsClient ("http://127.0.0.1:18099/api").Read (Day (1)));

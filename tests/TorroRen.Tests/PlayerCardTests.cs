@@ -92,7 +92,7 @@ namespace TorroRen.Tests
 				notes.Model.IterNthChild(out last, 2);
 				notes.Selection.SelectIter(last);
 				Field<Gtk.Action>(card, "RemoveNoteAction").Activate();
-				Find<Entry>(card, "entryPayoutRightsSum").Text = "150.50";
+				Find<Entry>(card, "entryPayoutRightsSum").Text = "150,50";
 				Find<Entry>(card, "entryPayoutPlayerSum").Text = "200";
 				Find<ComboBox>(card, "comboPlayerServiceState").Active = 4;   // Тестовый период, id 3
 				var error = Answer(ResponseType.Close, () => Field<Gtk.Action>(card, "saveGeneralAction").Activate());
@@ -310,7 +310,8 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// 025: a row whose end date has passed is invalid and disables Save; moving the end date on enables it.
+		// 025: a row whose end date has passed is invalid and disables Save; moving the end date on enables it. Dates
+		// are typed as the grid shows them.
 		[Fact]
 		public void Programme_PastRow_DisablesSaveUntilFixed()
 		{
@@ -321,10 +322,10 @@ namespace TorroRen.Tests
 				Guid pid;
 				var programme = OpenProgramme(db, new[] { "Прошлое П2" }, out card, out pid);
 				var save = Field<Gtk.Action>(programme, "saveAction");
-				Edit(programme, 1, "2020-01-01");
-				Edit(programme, 3, "2020-01-05");
+				Edit(programme, 1, "01.01.2020");
+				Edit(programme, 3, "05.01.2020");
 				var pastSensitive = save.Sensitive;
-				Edit(programme, 3, DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"));
+				Edit(programme, 3, DateTime.Today.AddDays(1).ToString("dd.MM.yyyy"));
 				var fixedSensitive = save.Sensitive;
 				card.Destroy();
 

@@ -64,6 +64,11 @@ namespace TorroRen.Tests
 			return found;
 		}
 
+		private static System.Collections.Generic.IEnumerable<Widget> Descendants(Widget root)
+		{
+			return new[] { root }.Concat((root as Container)?.AllChildren.Cast<Widget>().SelectMany(Descendants) ?? new Widget[0]);
+		}
+
 		private static string[] TrackRows(PlaylistWidget tab, TreeIter bundle)
 		{
 			var store = (TreeStore)Field<TreeView>(tab, "PlaylistTree").Model;
@@ -124,6 +129,9 @@ namespace TorroRen.Tests
 						if (chooser.CurrentFolder != dir)
 							chooser.SetCurrentFolder(dir);
 						chooser.SelectAll();
+						// The file list keeps the focus, as after a user's click on the files.
+						var list = Descendants(chooser).OfType<TreeView>().FirstOrDefault(t => t.Selection.CountSelectedRows() > 0);
+						list?.GrabFocus();
 						if (chooser.Filename == null)
 							return true;
 						chooser.Respond(ResponseType.Accept);
