@@ -64,11 +64,6 @@ namespace TorroRen.Tests
 			return found;
 		}
 
-		private static System.Collections.Generic.IEnumerable<Widget> Descendants(Widget root)
-		{
-			return new[] { root }.Concat((root as Container)?.AllChildren.Cast<Widget>().SelectMany(Descendants) ?? new Widget[0]);
-		}
-
 		private static string[] TrackRows(PlaylistWidget tab, TreeIter bundle)
 		{
 			var store = (TreeStore)Field<TreeView>(tab, "PlaylistTree").Model;
@@ -130,7 +125,7 @@ namespace TorroRen.Tests
 							chooser.SetCurrentFolder(dir);
 						chooser.SelectAll();
 						// The file list keeps the focus, as after a user's click on the files.
-						var list = Descendants(chooser).OfType<TreeView>().FirstOrDefault(t => t.Selection.CountSelectedRows() > 0);
+						var list = Widgets.Descendants(chooser).OfType<TreeView>().FirstOrDefault(t => t.Selection.CountSelectedRows() > 0);
 						list?.GrabFocus();
 						if (chooser.Filename == null)
 							return true;

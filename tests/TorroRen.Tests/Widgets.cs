@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Gtk;
 
@@ -9,11 +10,13 @@ namespace TorroRen.Tests
 		/// <summary>The widget named <paramref name="name"/> of type T in the tree under <paramref name="root"/>, or null.</summary>
 		public static T Find<T>(Widget root, string name) where T : Widget
 		{
-			if (root.Name == name && root is T)
-				return (T)root;
-			var container = root as Container;
-			return container == null ? null
-				: container.AllChildren.Cast<Widget>().Select(w => Find<T>(w, name)).FirstOrDefault(w => w != null);
+			return Descendants(root).OfType<T>().FirstOrDefault(w => w.Name == name);
+		}
+
+		/// <summary><paramref name="root"/> and every widget under it (internal children too), depth first.</summary>
+		public static IEnumerable<Widget> Descendants(Widget root)
+		{
+			return new[] { root }.Concat((root as Container)?.AllChildren.Cast<Widget>().SelectMany(Descendants) ?? new Widget[0]);
 		}
 	}
 }
