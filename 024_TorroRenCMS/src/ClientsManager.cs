@@ -164,7 +164,7 @@ namespace TorroRen.CMS
 		}
 
 		/// <summary>
-		/// Recurses until GetParentId returns Guid.Empty, so the tree must have no cycles.
+		/// Recurses until GetParentId returns Guid.Empty.
 		/// </summary>
 		private static Guid FindClientIdInAncestors(Guid groupId)
 		{
@@ -180,13 +180,15 @@ namespace TorroRen.CMS
 		/// <summary>
 		/// Depth-first search: it returns the client of the first player found, trying direct
 		/// children before deeper subgroups, and returns Guid.Empty when the subtree has no
-		/// players.
+		/// players. Of the root group (Guid.Empty, its own parent) only its own players count.
 		/// </summary>
 		private static Guid FindClientIdInDescendants(Guid groupId)
 		{
 			var player = AppCMS.Db.Players.GetChildrenPlayers(groupId).FirstOrDefault();
 			if (player != null)
 				return player.ClientID;
+			if (groupId == Guid.Empty)
+				return Guid.Empty;
 			var points = AppCMS.Db.PointsTree.GetChildren(groupId).ToList();
 			foreach (var point in points) {
 				var id = FindClientIdInDescendants(point);

@@ -147,6 +147,16 @@ namespace TorroRen.Tests
 			return rows;
 		}
 
+		/// <summary>Picks the client in the next SelectClientDialog and presses OK.</summary>
+		private static void PickClient(Guid client) => Answer<SelectClientDialog>(d =>
+		{
+			var list = F<TreeView>(d, "SelectClientTreeView");
+			TreePath row = null;
+			list.Model.Foreach((m, p, i) => { if ((Guid)m.GetValue(i, 1) == client) row = p.Copy(); return row != null; });
+			list.Selection.SelectPath(row);
+			F<Button>(d, "buttonOk").Click();
+		});
+
 		private static void Select(TreeView view, Func<PointTreeNode, bool> match)
 		{
 			TreePath found = null;
@@ -244,14 +254,7 @@ namespace TorroRen.Tests
 			Assert.Equal(Guid.Empty.ToString(), S("SELECT ParentID FROM pointstree WHERE Name = @p0", "Новая " + s));
 
 			Select(view, n => n.PointId == group);
-			Answer<SelectClientDialog>(d =>
-			{
-				var list = F<TreeView>(d, "SelectClientTreeView");
-				TreePath row = null;
-				list.Model.Foreach((m, p, i) => { if ((Guid)m.GetValue(i, 1) == client) row = p.Copy(); return row != null; });
-				list.Selection.SelectPath(row);
-				F<Button>(d, "buttonOk").Click();
-			});
+			PickClient(client);
 			Call(w, "OnAddPlayerActionActivated");
 			var player = new Guid(S("SELECT PlayerID FROM players WHERE PointsTreeID = @p0", group.ToString()));
 			Assert.Equal(client.ToString(), S("SELECT ClientID FROM players WHERE PlayerID = @p0", player.ToString()));
@@ -268,6 +271,28 @@ namespace TorroRen.Tests
 			Answer<MessageDialog>(d => d.Respond(ResponseType.Yes));
 			Call(w, "OnRestorePlayerActionActivated");
 			Assert.Equal(1, Convert.ToInt32(Db("SELECT State FROM players WHERE PlayerID = @p0", player.ToString())));
+			w.Destroy();
+		}
+
+		// Job 4 on the root "Новые точки вещания" while it holds no player (as on a fresh database): the client is
+		// picked in the dialog and the player is created in the root. The root is its own parent, so a lookup that
+		// walks into its children never ends; a watchdog then ends the test run.
+		[Fact]
+		public void AddPlayer_OnRootWithoutPlayers_AsksClientAndCreatesPlayerInRoot()
+		{
+			var db = Start();
+			var s = Suffix();
+			Guid parking = Guid.NewGuid(), client = Guid.NewGuid();
+			db.PointsTree.Insert(parking, Guid.Empty, "Стоянка " + s, false);
+			Db("UPDATE players SET PointsTreeID = @p0 WHERE PointsTreeID = @p1", parking.ToString(), Guid.Empty.ToString());
+			Cm().InsertClient(client, "Клиент " + s);
+			var w = Main();
+			Select(F<TreeView>(w, "PointsTreeView"), n => n.PointId == Guid.Empty && n.PlayerId == Guid.Empty);
+			PickClient(client);
+			using (new System.Threading.Timer(_ => { Console.Error.WriteLine("Добавить плеер on the root did not return within 30 s"); Environment.Exit(1); },
+				null, 30000, System.Threading.Timeout.Infinite))
+				Call(w, "OnAddPlayerActionActivated");
+			Assert.Equal(client.ToString(), S("SELECT ClientID FROM players WHERE PointsTreeID = @p0", Guid.Empty.ToString()));
 			w.Destroy();
 		}
 
