@@ -94,18 +94,25 @@ namespace BatchReportGenerator
                 catch (OperationCanceledException)
                 {
                     _logger.Info("Downloading of playlogs cancelled by user");
-                    _view.PercentText = 0;
-                    _view.StatusText = "Операция отменена пользователем";
+                    if (_view != null)
+                    {
+                        _view.PercentText = 0;
+                        _view.StatusText = "Операция отменена пользователем";
+                    }
                 }
                 catch (Exception e)
                 {
                     _logger.Error("Unexpected error: ", e);
-                    _view.PercentText = 0;
-                    _view.StatusText = $"Ошибка в процессе выполнения операции: {e.Message}, см. лог для подробного описания";
+                    if (_view != null)
+                    {
+                        _view.PercentText = 0;
+                        _view.StatusText = $"Ошибка в процессе выполнения операции: {e.Message}, см. лог для подробного описания";
+                    }
                 }
                 finally
                 {
-                    _view.EnableControls();
+                    if (_view != null)
+                        _view.EnableControls();
                 }
             };
             _view.GenerationCancelled += (sender, args) =>
@@ -219,6 +226,8 @@ namespace BatchReportGenerator
 
         private void ReportProgress(Tuple<double, string> progress)
         {
+            if (_view == null)
+                return;
             _view.PercentText = progress.Item1;
             _view.StatusText = progress.Item2;
         }
