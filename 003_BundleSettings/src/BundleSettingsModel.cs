@@ -118,7 +118,11 @@ namespace BundleSettings
         public BundleSettingsModel(BundleSettingsModel copyFrom) : 
             this(copyFrom.SettingsId, copyFrom._db, copyFrom.BundleId, copyFrom.MediaBase, copyFrom.Name, copyFrom.Shuffle, copyFrom.Video, copyFrom.Public, copyFrom.Shared, copyFrom.UpdatePeriod, copyFrom.UpdatesVolume, copyFrom.Cover, copyFrom.SimilarArtistTracksStep, copyFrom.ClientId)
         {
-
+            Tags = copyFrom.Tags != null ? new List<string>(copyFrom.Tags) : new List<string>();
+            Notes = copyFrom.Notes ?? string.Empty;
+            CopyrightTypeId = copyFrom.CopyrightTypeId;
+            _avalibleCopyrightTypes = copyFrom._avalibleCopyrightTypes;
+            AvailableClients = copyFrom.AvailableClients;
         }
 
         #endregion
