@@ -595,6 +595,7 @@ namespace BundleSettings
             fileChooser.AddFilter (filter);
 
             // The file is loaded only when Open is chosen and it is no larger than MaxImageSize.
+            try {
             if (fileChooser.Run () == (int)ResponseType.Accept) {
 				var fileInfo = new FileInfo (fileChooser.Filename);
 				if (fileInfo.Length > MaxImageSize) {
@@ -602,11 +603,19 @@ namespace BundleSettings
 					errorMessage.Run ();
 					errorMessage.Destroy ();
 				} else {
-					Cover = new System.Drawing.Bitmap (fileChooser.Filename);
+					try {
+						Cover = new System.Drawing.Bitmap (fileChooser.Filename);
+					} catch (Exception) {
+						var loadError = new MessageDialog (null, DialogFlags.Modal, MessageType.Error, ButtonsType.Ok, "Не удалось загрузить изображение");
+						loadError.Run ();
+						loadError.Destroy ();
+					}
 				}
 			}
+            } finally {
             // The chooser is destroyed on every path, including cancel.
             fileChooser.Destroy ();
+            }
 		}
 
 		/// <summary>
