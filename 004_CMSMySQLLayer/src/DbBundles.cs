@@ -129,7 +129,7 @@ namespace CMSMySQLLayer
 			FROM Bundles 
 				LEFT JOIN CoreDesigns on CoreDesigns.BundleID=Bundles.BundleID 
 				LEFT JOIN bundle_settings on bundle_settings.BundleID=Bundles.BundleID 
-			WHERE BasePlaylistID is null and IsReel=0 and UpdatePeriod>0 and UpdatesVolume>0 
+			WHERE (BasePlaylistID is null or BasePlaylistID='00000000-0000-0000-0000-000000000000') and IsReel=0 and UpdatePeriod>0 and UpdatesVolume>0 
 			GROUP BY Bundles.BundleID HAVING maxadd + interval UpdatePeriod month < NOW()";
 
 		/// <summary>
@@ -142,7 +142,7 @@ namespace CMSMySQLLayer
   (SELECT BundleID 
   FROM CoreZoneLoopSpots 
   WHERE CoreZoneLoopSpots.BundleID IS NOT NULL) AND 
-BasePlaylistID IS NOT NULL AND 
+BasePlaylistID IS NOT NULL AND BasePlaylistID<>'00000000-0000-0000-0000-000000000000' AND 
 ( Bundles.BundleID NOT IN (SELECT BundleID FROM CorePlayLog))
 LIMIT 1000";
 
@@ -151,7 +151,7 @@ LIMIT 1000";
 		/// play log, so it can be larger than what DeleteUnusedBundles removes.
 		/// </summary>
 		private const string SqlCountUnusedBundles = "SELECT COUNT(*) AS count FROM Bundles LEFT JOIN CoreZoneLoopSpots ON " +
-		                                             "CoreZoneLoopSpots.BundleID = Bundles.BundleID WHERE NOT BasePlaylistID IS NULL AND ZoneLoopSpotID IS NULL";
+		                                             "CoreZoneLoopSpots.BundleID = Bundles.BundleID WHERE NOT BasePlaylistID IS NULL AND BasePlaylistID<>'00000000-0000-0000-0000-000000000000' AND ZoneLoopSpotID IS NULL";
 
 		const string sqlUpdatePlaylistClient = @"UPDATE Bundles SET ClientId=@ClientId WHERE BundleID=@BundleID LIMIT 1";
 
