@@ -158,7 +158,7 @@ namespace CMSMySQLLayer
             {
                 using (IDbCommand dbcmd = dbconn.CreateCommand())
                 {
-                    return LoadDesignData(sqlSelectAllDesigns, dbcmd);
+                    return LoadDesignData(sqlSelectAllDesigns, dbcmd).ToList();
                 }
             }
         }
@@ -255,9 +255,9 @@ namespace CMSMySQLLayer
                     Database.AddParam(dbcmdTWO, "@pid", playerID.ToString());
                     Database.AddParam(dbcmdTWO, "@old", tooOld);
 
-                    // LoadDesigns is an iterator and takes db.lockdb again when it is enumerated.
-                    // The lock is re-entrant, so this does not deadlock on the same thread.
-                    return LoadDesigns(sqlSelectAllDesignsByPlayer, dbcmdTWO);
+                    // LoadDesigns is an iterator and takes db.lockdb again; ToList runs it here,
+                    // inside this lock, which is re-entrant.
+                    return LoadDesigns(sqlSelectAllDesignsByPlayer, dbcmdTWO).ToList();
                 }
             }
         }
@@ -275,7 +275,7 @@ namespace CMSMySQLLayer
                     Database.AddParam(dbcmdTWO, "@pid", playerID.ToString());
                     Database.AddParam(dbcmdTWO, "@old", tooOld);
 
-                    return LoadDesignData(sqlSelectAllDesignsByPlayer, dbcmdTWO);
+                    return LoadDesignData(sqlSelectAllDesignsByPlayer, dbcmdTWO).ToList();
                 }
             }
         }
@@ -310,7 +310,7 @@ namespace CMSMySQLLayer
                 using (IDbCommand dbcmd = dbconn.CreateCommand())
                 {
                     Database.AddParam(dbcmd, "@zlsid", zoneLoopSpotID.ToString());
-                    return LoadDesignData(sqlSelectDesigns, dbcmd);
+                    return LoadDesignData(sqlSelectDesigns, dbcmd).ToList();
                 }
             }
         }
@@ -381,7 +381,7 @@ namespace CMSMySQLLayer
                 using (IDbCommand dbcmd = dbconn.CreateCommand())
                 {
                     Database.AddParam(dbcmd, "@bid", BundleID.ToString());
-                    return LoadDesignData(sqlSelectDesignsByBundle, dbcmd);
+                    return LoadDesignData(sqlSelectDesignsByBundle, dbcmd).ToList();
                 }
             }
         }
