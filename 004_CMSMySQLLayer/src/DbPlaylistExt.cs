@@ -120,6 +120,7 @@ namespace CMSMySQLLayer
 
         public IEnumerable<PlaylistData> GetPlaylistByPlayer(Guid playerID)
         {
+            List<PlaylistData> result = new List<PlaylistData>();
             lock (db.lockdb)
             {
                 using (IDbCommand dbcmd = dbconn.CreateCommand())
@@ -146,11 +147,12 @@ namespace CMSMySQLLayer
                             data.Video = Database.GetBoolean(row, true, "Video");
                             // The summed Duration is read as an int and turned into whole seconds.
                             data.Duration = TimeSpan.FromSeconds(Database.GetInt(row, true, "Duration"));
-                            yield return data;
+                            result.Add(data);
                         }
                     }
                 }
             }
+            return result;
         }
 
         public IEnumerable<PlaylistReelData> GetReelsByPlayer(Guid playerID)
