@@ -180,7 +180,7 @@ namespace CMSMySQLLayer
                     Database.AddParam(cmd, "@playerID", playerID.ToString());
                     Database.AddParam(cmd, "@bundleID", bundleID.ToString());
 
-                    return LoadReels(sqlSelectByBundleAndPlayer, cmd);
+                    return LoadReels(sqlSelectByBundleAndPlayer, cmd).ToList();
                 }
             }
 
@@ -194,7 +194,7 @@ namespace CMSMySQLLayer
                 {
                     Database.AddParam(cmd, "@PlayerID", playerID.ToString());
 
-                    return LoadReels(sqlSelectByPlayer, cmd);
+                    return LoadReels(sqlSelectByPlayer, cmd).ToList();
                 }
             }
 
@@ -206,7 +206,7 @@ namespace CMSMySQLLayer
             {
                 using (IDbCommand cmd = dbconn.CreateCommand())
                 {
-                    return LoadReels(sqlSelectAll, cmd);
+                    return LoadReels(sqlSelectAll, cmd).ToList();
                 }
             }
 
@@ -225,8 +225,8 @@ namespace CMSMySQLLayer
         /// <summary>
         /// Copies the source player's reels for the given bundles onto the destination player
         /// inside one transaction, then builds loops and spots for the new reels. Only the first
-        /// source reel per bundle is checked. Bundles with no source reel, or whose destination
-        /// reel has an equal schedule, are left out.
+        /// source reel per bundle is checked. Bundles with no source reel, or, when appending,
+        /// whose destination reel has an equal schedule, are left out.
         /// </summary>
         public void CopyFromPlayerByBundle(Guid playerDestination, Guid playerSource, IList<Guid> bundles, bool append = false)
         {
@@ -263,7 +263,7 @@ namespace CMSMySQLLayer
 
                     ReelRecordData recordDest = reelsDest.FirstOrDefault(r => r.BundleID == bundles[i]);
 
-                    if (recordDest == null || !recordDest.ScheduleEquals(recordSrc))
+                    if (!append || recordDest == null || !recordDest.ScheduleEquals(recordSrc))
                     {
                         // The list index i is used in the parameter name, so every bundle gets its
                         // own parameter even when some indexes are skipped.
