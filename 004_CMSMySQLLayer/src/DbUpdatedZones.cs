@@ -10,7 +10,7 @@ namespace CMSMySQLLayer
     #region Sql
     
     const string sqlSelectZones = @"SELECT ZoneID FROM UpdatedZones";
-    const string sqlLock = @"LOCK TABLES UpdatedZones";
+    const string sqlLock = @"LOCK TABLES UpdatedZones WRITE";
     const string sqlUnLock = @"UNLOCK TABLES";
     const string sqlDeleteAll = @"DELETE FROM UpdatedZones";
 
