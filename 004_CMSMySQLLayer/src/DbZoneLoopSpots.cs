@@ -29,7 +29,7 @@ namespace CMSMySQLLayer
 		private const string sqlMassUpdateOrderBegin = "INSERT INTO CoreZoneLoopSpots (ZoneLoopSpotID, PlayOrder) VALUES ";
 		private const string sqlMassUpdateOrderEnd = " ON DUPLICATE KEY UPDATE PlayOrder = VALUES(PlayOrder)";
 		
-		private const string sqlDeletePlayer = "DELETE FROM CoreZoneLoopSpots, SpotsReels USING CoreZoneLayout LEFT JOIN CoreZoneLoops ON CoreZoneLoops.ZoneID = CoreZoneLayout.ZoneID LEFT JOIN CoreZoneLoops AS LoopsReels ON LoopsReels.ZoneID = Players.ZoneReelID LEFT JOIN CoreZoneLoopSpots ON CoreZoneLoops.ZoneLoopID=CoreZoneLoopSpots.ZoneLoopID LEFT JOIN CoreZoneLoopSpots AS SpotsReels ON CoreZoneLoops.ZoneLoopID=SpotsReels.ZoneLoopID WHERE CoreZoneLayout.PlayerID = @pid";
+		private const string sqlDeletePlayer = "DELETE FROM CoreZoneLoopSpots USING CoreZoneLayout LEFT JOIN CoreZoneLoops ON CoreZoneLoops.ZoneID = CoreZoneLayout.ZoneID LEFT JOIN CoreZoneLoopSpots ON CoreZoneLoops.ZoneLoopID=CoreZoneLoopSpots.ZoneLoopID WHERE CoreZoneLayout.PlayerID = @pid";
 		private const string sqlDeleteLoop = "DELETE FROM CoreZoneLoopSpots WHERE ZoneLoopID = @lid";
         private const string sqlDelete = "DELETE FROM CoreZoneLoopSpots WHERE ZoneLoopSpotID = @sid";
 
