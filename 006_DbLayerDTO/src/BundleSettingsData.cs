@@ -102,6 +102,10 @@ namespace DbLayer.DTO
             copyFrom.SimilarArtistTracksStep,
             copyFrom.ClientId)
         {
+            if (copyFrom.Tags != null)
+                Tags = new List<string>(copyFrom.Tags);
+            Notes = copyFrom.Notes;
+            CopyrightTypeId = copyFrom.CopyrightTypeId;
         }
 
         public override string ToString()
