@@ -43,12 +43,23 @@ namespace GeoProviderBase
 
             // GetTempFileName already returns a full path, so Combine yields that path. Adding
             // ".jpg" gives a new name next to the file GetTempFileName created.
+            var tempFile = System.IO.Path.GetTempFileName();
             var destImgPath = System.IO.Path.Combine(
                               System.IO.Path.GetTempPath(),
-                              System.IO.Path.GetTempFileName()) + ".jpg";
+                              tempFile) + ".jpg";
 
             // Blocks until the download finishes. Network or HTTP errors surface as WebException.
-            _downloader.DownloadFile(mapQuestRequest.RequestUri, destImgPath);
+            try
+            {
+                lock (_downloader)
+                {
+                    _downloader.DownloadFile(mapQuestRequest.RequestUri, destImgPath);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(tempFile);
+            }
 
             return destImgPath;
         }
