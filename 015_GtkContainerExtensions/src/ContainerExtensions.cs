@@ -26,6 +26,13 @@ namespace Gtk.ContainerExtensions {
         {
             var widgetsOfType = new List<T>();
 
+            // Direct children that are not containers are examined here.
+            foreach (Widget child in widget.AllChildren) {
+                if (child is T && !(child is Container)) {
+                    widgetsOfType.Add((T)child);
+                }
+            }
+
             // Only direct children that are containers are passed on.
             foreach (var child in widget.AllChildren.OfType<Container>().Select(child => child)) {
                 GetAllChildWidgetsOfType<T>(child, widgetsOfType);
