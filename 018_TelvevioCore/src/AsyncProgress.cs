@@ -53,9 +53,22 @@ namespace Telvevio.Core
 		/// <param name="action">Метод выполнения операции</param>
 		public void Run(Action action)
 		{
-			// Run returns at once without waiting. State changes come only from the action calling
-			// Complete, Error or Cancel.
-			Task.Factory.StartNew(action);
+			// Run returns at once without waiting. State changes come from the action calling
+			// Complete, Error or Cancel, or from Error when the action throws.
+			Task.Factory.StartNew(() =>
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception ex)
+				{
+					if (!IsCanceled || !(ex is OperationCanceledException))
+					{
+						Error(ex.Message);
+					}
+				}
+			});
 		}
 
 		/// <summary>
