@@ -34,9 +34,8 @@ namespace Telvevio.Core.Extensions
 
 			if (localEh != null)
 			{
-				// BeginInvoke accepts only a delegate with a single target. A handler with several
-				// subscribers throws ArgumentException.
-				await Task.Factory.FromAsync(localEh.BeginInvoke, localEh.EndInvoke, sender, EventArgs.Empty, null);
+				// The handlers run on a thread pool thread, one after another.
+				await Task.Run(() => localEh(sender, EventArgs.Empty));
 			}
 		}
 
@@ -69,7 +68,7 @@ namespace Telvevio.Core.Extensions
 
 			if (localEh != null)
 			{
-				await Task.Factory.FromAsync(localEh.BeginInvoke, localEh.EndInvoke, sender, args, null);
+				await Task.Run(() => localEh(sender, args));
 			}
 		}
 	}
