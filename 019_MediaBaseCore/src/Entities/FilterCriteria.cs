@@ -410,8 +410,8 @@ namespace MediaBase.Core.Entities
 
 		/// <summary>
 		/// Strings compare ordinally and exactly, so null and empty, or "Rock" and "rock", differ
-		/// here even though IsEmpty treats null and empty alike. Offset and Count are not compared:
-		/// two criteria that differ only in paging are equal.
+		/// here even though IsEmpty treats null and empty alike. Offset and Count are compared too:
+		/// two criteria that differ only in paging are not equal.
 		/// </summary>
 		private bool Equals(FilterCriteria other)
 		{
@@ -432,7 +432,8 @@ namespace MediaBase.Core.Entities
 				string.Equals(_language, other._language) &&
 				_beginBeatsPerMinute == other._beginBeatsPerMinute &&
 				_endBeatsPerMinute == other._endBeatsPerMinute &&
-				_beginYear == other._beginYear && _endYear == other._endYear && IsVideo == other.IsVideo)
+				_beginYear == other._beginYear && _endYear == other._endYear && IsVideo == other.IsVideo &&
+				Offset == other.Offset && Count == other.Count)
 			{
 				// This is a lifted nullable comparison: two nulls are equal, and null against a
 				// date is not. DateTime equality compares ticks only and ignores Kind.
