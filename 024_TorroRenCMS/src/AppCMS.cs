@@ -583,14 +583,24 @@ namespace TorroRen.CMS
                 var refreshTask = System.Threading.Tasks.Task.Factory.StartNew(
                     () =>
                         {
-                            Logger.Debug("Clear CompaniesList");
-                            CompaniesList.Clear();
                             CrmDataProvider.Refresh();
                             Logger.Debug("Received {0} companies", CrmDataProvider.Companies.Count());
+                            var names = new List<string>();
                             foreach (Company company in CrmDataProvider.Companies)
                             {
-                                CompaniesList.AppendValues(company.Name);
+                                names.Add(company.Name);
                             }
+
+                            Application.Invoke(
+                                delegate
+                                    {
+                                        Logger.Debug("Clear CompaniesList");
+                                        CompaniesList.Clear();
+                                        foreach (string name in names)
+                                        {
+                                            CompaniesList.AppendValues(name);
+                                        }
+                                    });
                         },
                     System.Threading.CancellationToken.None,
                     System.Threading.Tasks.TaskCreationOptions.LongRunning,
