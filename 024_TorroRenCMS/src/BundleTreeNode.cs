@@ -95,10 +95,10 @@ namespace TorroRen.CMS
         {
             get
             {
-                // The sum is recomputed only while changes are pending and tracks exist; once
+                // The sum is recomputed only while changes are pending; once
                 // Update clears the flag, the last computed or loaded value is returned. Tracks of
                 // 1000 and 2500 ms give 3.5 s.
-                if (_Dirty && _Designs.Count > 0)
+                if (_Dirty)
                 {
                     _Duration = TimeSpan.FromMilliseconds(
                         _Designs.Sum(
