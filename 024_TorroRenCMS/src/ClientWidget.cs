@@ -131,9 +131,9 @@ namespace TorroRen.CMS
 
         protected void OnClientFindEntryChanged(object sender, EventArgs e)
         {
-            // The index comes from the unsorted Clients list, while the combo rows are sorted by
-            // name; the two orders can differ.
-            var index = AppCMS.Cm.Clients.ToList().FindIndex(c => c.DisplayName == ClienFindEntry.Text);
+            // The index comes from the Clients list sorted by name, the same order as the combo
+            // rows.
+            var index = AppCMS.Cm.Clients.OrderBy(x => x.DisplayName).ToList().FindIndex(c => c.DisplayName == ClienFindEntry.Text);
             ClientComboBoxEntry.Active = index;
         }
 
