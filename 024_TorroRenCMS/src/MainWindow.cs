@@ -143,13 +143,13 @@ namespace TorroRen.CMS
 			clientswidget1.Visible = AppCMS.EnableClients;
 			// A database failure while building the tree is reported without closing the window,
 			// which then opens with an empty or partial tree.
+			InitTree();
+			CreateRmbMenu();
+			CreateTrashMenu();
 			try
 			{
 				FindAndUpdateNewPlayers();
-				InitTree();
 				FillTree();
-				CreateRmbMenu();
-				CreateTrashMenu();
 			}
 			catch (DbException ex)
 			{
@@ -1512,7 +1512,7 @@ namespace TorroRen.CMS
 				}
 				catch (Exception iex)
 				{
-					AppCMS.ReportError(iex, true);	
+					Application.Invoke((a, b) => AppCMS.ReportError(iex, true));
 				}
 			}
 			else
