@@ -340,11 +340,8 @@ namespace TorroRen.CMS
 				var input = this.PlaylistComboBoxEntry.Entry.Text;
 				var bundle = this._bundles.FirstOrDefault(item => item.Name == input);
 				this._isPlaylistSelected = bundle != null;
-				if (bundle != null)
-				{
-					this._model.PlaylistId = bundle.BundleID;
-					this._model.PlaylistName = bundle.Name;
-				}
+				this._model.PlaylistId = bundle != null ? bundle.BundleID : Guid.Empty;
+				this._model.PlaylistName = bundle != null ? bundle.Name : null;
 			}
 			else
 			{
@@ -411,8 +408,11 @@ namespace TorroRen.CMS
 
 			// Parsing again here relies on CheckCanComplete having enabled OK only while any shown
 			// time entries parse.
-			this._model.TimeFrom = TimeSpan.Parse(this.TimeFromEntry.Text);
-			this._model.TimeTo = TimeSpan.Parse(this.TimeToEntry.Text);
+			if (this._isPlaylistSelected)
+			{
+				this._model.TimeFrom = TimeSpan.Parse(this.TimeFromEntry.Text);
+				this._model.TimeTo = TimeSpan.Parse(this.TimeToEntry.Text);
+			}
 
 			this.Destroy();
 		}
