@@ -240,7 +240,7 @@ namespace TorroRen.CMS
 
 						// The block is reversed so that InsertBeforeModel's backwards loop leaves
 						// it in the displayed order.
-						logs.Reverse();
+						logs = logs.Reverse().ToList();
 
 						InsertBeforeModel(logs);
 					}
