@@ -133,7 +133,7 @@ namespace TorroRen.CMS
 					WidthCombo.Entry.Text = reel != null ? reel.Width.ToString() : "0";
 					HeightCombo.Entry.Text = reel != null ? reel.Height.ToString() : "0";
 					// The program step shown is the smallest DefaultDurationS across all zones.
-					DefaultDurationScale.Value = zd.Where(z => z != null).Min(z => z.DefaultDurationS);
+					DefaultDurationScale.Value = zd.Where(z => z != null).Select(z => z.DefaultDurationS).DefaultIfEmpty().Min();
 				}
 				catch (DbException ex)
 				{
