@@ -18,6 +18,7 @@ namespace TorroRen.CMS
 
 		private Guid _activePlayerID;
 		private IList<TimesheetItem> _timesheet;
+		private bool _loadFailed;
 		private const int DaysPerWeek = 7;
 
 		private Guid _bgAudioZoneID = Guid.Empty;
@@ -64,8 +65,10 @@ namespace TorroRen.CMS
 		public void LoadData()
 		{
 			_timesheet = new List<TimesheetItem>();
+			_loadFailed = true;
 			try {
 				_timesheet          = TimesheetLoader.LoadTimesheet(AppCMS.Db, _activePlayerID, TimesheetLoader.LoadReels(AppCMS.Db, _activePlayerID));
+				_loadFailed = false;
 				ZoneData[] zoneDatas= AppCMS.Db.Players.GetZones(_activePlayerID).ToArray();
 				foreach (var zd in zoneDatas) {
 					switch (zd.Z) {
@@ -89,6 +92,10 @@ namespace TorroRen.CMS
 		/// </summary>
 		public void SaveData()
 		{
+			if (_loadFailed) {
+				_logger.Error("Timesheet was not loaded; save skipped");
+				return;
+			}
 			AppCMS.Db.Transaction ("PlaylistEx SaveData", () => {
 				AppCMS.Db.PlaylistExt.DeleteForPlayer(_activePlayerID);
 
