@@ -90,6 +90,6 @@ namespace TorroRen.CMS
 			return _reqs [requestID];
 		}
 
-		private System.Linq.ILookup<Guid, Request> _reqsByPlayerID;
+		private System.Linq.ILookup<Guid, Request> _reqsByPlayerID = Enumerable.Empty<Request>().ToLookup(r => r.RequestID);
 	}
 }
