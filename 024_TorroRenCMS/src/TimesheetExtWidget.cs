@@ -987,6 +987,7 @@ namespace TorroRen.CMS
                     TreeIter iter = model.AppendValues(playlist);
                     // The new row is selected so that reel commands act on it straight away.
                     PlaylistSheet.Selection.SelectIter(iter);
+                    LoadReelSchedule(playlist);
                 }
             }
         }
@@ -1191,6 +1192,20 @@ namespace TorroRen.CMS
             if (response == ResponseType.Yes)
             {
                 PlaylistGenerateTimeLabel.Text = "Получение статуса плейлиста...";
+                var model = (ListStore) PlaylistSheet.Model;
+                if (model != null)
+                {
+                    _manager.Clear();
+                    TreeIter iter;
+                    if (model.GetIterFirst(out iter))
+                    {
+                        do
+                        {
+                            _manager.Add((TimesheetItem) model.GetValue(iter, 0));
+                        }
+                        while (model.IterNext(ref iter));
+                    }
+                }
                 var exception = WaitOperationInvoker.InvokeOperation(() =>
                 {
                     try
@@ -1456,9 +1471,9 @@ namespace TorroRen.CMS
         }
 
         /// <summary>
-        /// Tracks are registered on a worker thread with a pulse of the progress bar for each one.
-        /// The chooser is destroyed on that thread after success, or in the fault continuation
-        /// after an error. Each continuation resets the bar and sets the status through
+        /// Tracks are passed from a worker thread to the GTK main loop for registration, with a
+        /// pulse of the progress bar for each one. The chooser is destroyed on the main loop after
+        /// success, or through the fault continuation after an error. Each continuation resets the bar and sets the status through
         /// Application.Invoke.
         /// </summary>
         protected void OnMediaBaseReelActionActivated(object sender, EventArgs e)
@@ -1480,11 +1495,11 @@ namespace TorroRen.CMS
                                              foreach (TrackInfo track in trackChooser.SelectedTracks)
                                              {
                                                  Application.Invoke((o, args) => reelStatusProgress.Pulse());
-                                                 RegisterReel(track);
+                                                 Application.Invoke((o, args) => RegisterReel(track));
                                              }
 
-                                             // Used to close trackchooser from background thread, not to close it from two different threads, which will lead to an exception.
-                                             trackChooser.Destroy();
+                                             // Used to close trackchooser on the main loop, not to close it from two different threads, which will lead to an exception.
+                                             Application.Invoke((o, args) => trackChooser.Destroy());
                                          });
 
                                          task.ContinueWith(_ =>
@@ -1503,7 +1518,7 @@ namespace TorroRen.CMS
                                                                    reelStatusProgress.Adjustment.Value = 0;
                                                                    SetStatusText("Ошибка добавления треков");
                                                                });
-                                                               trackChooser.Destroy();
+                                                               Application.Invoke((c, args) => trackChooser.Destroy());
                                                            },
                                                            TaskContinuationOptions.OnlyOnFaulted);
                                      };
