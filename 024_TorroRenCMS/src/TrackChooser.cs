@@ -197,7 +197,6 @@ namespace TorroRen.CMS
 				{
 					_defaultFilter = criteria;
 					_currentFilter.Update(_defaultFilter);
-					Apply(_filterCancellationTokenSource.Token);
 				}
 
 				// Visible rows need both a known track and a title or artist that starts with the
@@ -270,6 +269,10 @@ namespace TorroRen.CMS
 				comboTrackSource.Model = _sourceStore;
 				treeTracksView.Selection.Mode = mode;
 				FillCommonList();
+				if(criteria != null)
+				{
+					Apply(_filterCancellationTokenSource.Token);
+				}
 				treeTracksView.HeadersClickable = true;
 
 				ShowAll();
@@ -853,8 +856,8 @@ namespace TorroRen.CMS
 			// removed.
 			_tracksStore.Clear();
 			_allTracks.Clear();
-			// Clearing here also empties SelectedTracks. If Add All has run, this is the same list
-			// object as _allTracks.
+			// Clearing here also empties SelectedTracks. After Add All it holds its own copy of
+			// the tracks.
 			SelectedTracks.Clear();
 
 			trackFilterLabel.Text = "Подсчёт треков";
@@ -866,6 +869,7 @@ namespace TorroRen.CMS
 			}
 
 			cToken.ThrowIfCancellationRequested();
+			_isUpdating = true;
 
 			var countTask = Task.Factory.StartNew(() =>
 				AppCMS.Mediabase.Count(_currentFilter),
@@ -1186,6 +1190,7 @@ namespace TorroRen.CMS
 			buttonClear.Sensitive = false;
 			buttonRefresh.Sensitive = false;
 			_currentFilter.Update(_currentFilter);
+			Apply(_filterCancellationTokenSource.Token);
 			buttonClear.Sensitive = true;
 			buttonRefresh.Sensitive = true;
 		}
@@ -1259,14 +1264,18 @@ namespace TorroRen.CMS
 
 		private void OnButtonSearchClicked(object sender, EventArgs e)
 		{
+			if(_isUpdating)
+			{
+				return;
+			}
 			Apply(_filterCancellationTokenSource.Token);
 		}
 
 		private void OnButtonAddAllClicked(object sender, EventArgs e)
 		{
-			// The list is passed by reference, not copied, so any later clear or load of the
-			// dialog's track list also changes what the handler receives.
-			SelectedTracks = _allTracks;
+			// The list is copied, so a later clear or load of the dialog's track list does not
+			// change what the handler receives.
+			SelectedTracks = _allTracks.ToList();
 			RaiseTracksAdd(EventArgs.Empty);
 		}
 
