@@ -88,7 +88,8 @@ namespace TorroRen.Addins
                 }
             }
 
-            logger.DebugFormat("[{0}] extension loaded [{1}]", typeof(T).FullName, provider.GetType().FullName);
+            if (provider != null)
+                logger.DebugFormat("[{0}] extension loaded [{1}]", typeof(T).FullName, provider.GetType().FullName);
             return provider;
         }
 
@@ -155,7 +156,8 @@ namespace TorroRen.Addins
                 }
             }
 
-            logger.DebugFormat("[{0}] extension loaded [{1}]", typeof(T).FullName, provider.GetType().FullName);
+            if (provider != null)
+                logger.DebugFormat("[{0}] extension loaded [{1}]", typeof(T).FullName, provider.GetType().FullName);
             return provider;
         }
 
