@@ -134,7 +134,7 @@ namespace TorroRen.Download
 
 		/// <summary>
 		/// Clears the pending queue, asks active downloaders to stop, and waits for the queue
-		/// thread. The wait happens while holding mutex.
+		/// thread. The wait happens after releasing mutex.
 		/// </summary>
 		public void Close()
 		{
@@ -151,11 +151,11 @@ namespace TorroRen.Download
 				{
 					activeDownloads.Values.ForEach(d => d.Stop());
 				}
-				if (threadDownloadQueue != null)
-				{
-					threadDownloadQueue.Join();
-				}
 				#endregion
+			}
+			if (threadDownloadQueue != null)
+			{
+				threadDownloadQueue.Join();
 			}
 		}
 
@@ -255,6 +255,12 @@ namespace TorroRen.Download
 					IFileDownload download;
 					lock (mutex)
 					{
+						if (pendingDownloads.Count == 0)
+						{
+							semaphoreThread.Release();
+							total = 0;
+							continue;
+						}
 						download = pendingDownloads.Dequeue();
 					}
 					// Each pending download gets a new downloader from the add-in path, with
@@ -401,6 +407,7 @@ namespace TorroRen.Download
 		private void downloader_OnStopped(IFileDownload download)
 		{
 			ServiceManager.NetworkStatService.AddValue(download.BytesDownloaded);
+			RemoveFromActiveDownloads(download);
 			logger.InfoFormat("Download stopped [{0}]", download.File.FileID);
 		}
 
