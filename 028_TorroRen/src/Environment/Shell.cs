@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using TorroRen.Logging;
 
 namespace TorroRen.Environment
@@ -56,12 +57,13 @@ namespace TorroRen.Environment
 				standardOutputReader = process.StandardOutput;
 				standardErrorReader = process.StandardError;
 
-				// Both streams are read only after the process exits. A child that fills a pipe
-				// buffer before exiting would block here.
-				process.WaitForExit();
-
+				// Standard error is drained in the background while standard output is read, so
+				// neither pipe buffer can fill up before the process exits.
+				Task<string> standardErrorTask = standardErrorReader.ReadToEndAsync();
 				standardOutput = standardOutputReader.ReadToEnd();
-				standardError = standardErrorReader.ReadToEnd();
+				standardError = standardErrorTask.Result;
+
+				process.WaitForExit();
 				
 			}
 			finally
