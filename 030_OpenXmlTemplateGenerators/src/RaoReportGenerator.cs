@@ -150,7 +150,7 @@ namespace OpenXml.TemplateGenerators
             // Roubles and kopecks come from splitting the current-culture text of the sum. In
             // ru-RU, 1234.56 gives "1234,56", which splits into "1234" and "56". A whole sum such
             // as 1500 gives one part, so the kopeck cells keep their template content.
-            var monetaryValues = _rewardSum.ToString(CultureInfo.CurrentCulture).Split(new[] { CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator }, StringSplitOptions.None);
+            var monetaryValues = _rewardSum.ToString("0.##", CultureInfo.CurrentCulture).Split(new[] { CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator }, StringSplitOptions.None);
             if (monetaryValues.Length > 0)
             {
                 sheet1.Cell(19, 25).SetValue(monetaryValues[0]);
@@ -159,8 +159,8 @@ namespace OpenXml.TemplateGenerators
                 sheet1.Cell(25, 11).SetValue(RusCurrency.StrRub((int)_rewardSum, "RUR"));
                 if (monetaryValues.Length > 1)
                 {
-                    sheet1.Cell(19, 34).SetValue(monetaryValues[1]);
-                    sheet1.Cell(25, 47).SetValue(monetaryValues[1]);
+                    sheet1.Cell(19, 34).SetValue(monetaryValues[1].PadRight(2, '0'));
+                    sheet1.Cell(25, 47).SetValue(monetaryValues[1].PadRight(2, '0'));
                 }
             }
 

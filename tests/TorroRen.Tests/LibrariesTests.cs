@@ -44,7 +44,7 @@ public class LibrariesTests
 			using (var book = new XLWorkbook (rao)) {
 				var sheet = book.Worksheet ("Лист1");
 				Assert.Equal ("2011", sheet.Cell (19, 25).GetString ());
-				Assert.Equal ("5", sheet.Cell (19, 34).GetString ());
+				Assert.Equal ("50", sheet.Cell (19, 34).GetString ());
 				Assert.Equal ("Две тысячи одиннадцать рублей", sheet.Cell (25, 11).GetString ());
 			}
 		} finally {
