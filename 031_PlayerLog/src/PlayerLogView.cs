@@ -154,7 +154,14 @@ namespace PlayerLog
                 VisibleFunc = FilterLogTree
             };
 
-            LogTable.Model = _logFilter;
+            var sortModel = new TreeModelSort(_logFilter);
+            sortModel.SetSortFunc(0, (model, a, b) => CompareLogs(model, a, b, d => d.LoggedUtc));
+            sortModel.SetSortFunc(1, (model, a, b) => CompareLogs(model, a, b, d => d.SourceID));
+            sortModel.SetSortFunc(2, (model, a, b) => CompareLogs(model, a, b, d => d.Level));
+            sortModel.SetSortFunc(3, (model, a, b) => CompareLogs(model, a, b, d => string.IsNullOrEmpty(d.DisplayName) ? d.Data : d.DisplayName));
+            sortModel.SetSortFunc(4, (model, a, b) => CompareLogs(model, a, b, d => d.Exception));
+
+            LogTable.Model = sortModel;
             LogTable.HeadersClickable = true;
             _dateFrom = DateTime.Now;
             _dateTo = DateTime.Now;
@@ -206,6 +213,17 @@ namespace PlayerLog
                 if (toggleBtnShowError.Active && log.Level == ErrorLevel) return true;
             }
             return false;
+        }
+
+        private static int CompareLogs(TreeModel model, TreeIter a, TreeIter b, Func<EventLogData, IComparable> key)
+        {
+            var x = model.GetValue(a, 0) as EventLogData;
+            var y = model.GetValue(b, 0) as EventLogData;
+            if (x == null || y == null) return (x == null ? 0 : 1) - (y == null ? 0 : 1);
+            var kx = key(x);
+            var ky = key(y);
+            if (kx == null) return ky == null ? 0 : -1;
+            return kx.CompareTo(ky);
         }
 
         private void InitTable()
