@@ -1670,7 +1670,7 @@ namespace TorroRen.CMS
                         }
                     }
 
-                    chooser.Destroy();
+                    Application.Invoke((p, b) => chooser.Destroy());
                 });
 
                 // One continuation handles success and the other handles a fault. Each runs only
@@ -1692,7 +1692,7 @@ namespace TorroRen.CMS
                         reelStatusProgress.Adjustment.Value = 0;
                         reelStatusLabel.Text = "Ошибка добавления треков";
                     });
-                    chooser.Destroy();
+                    Application.Invoke((c, b) => chooser.Destroy());
                 }, TaskContinuationOptions.OnlyOnFaulted);
             };
         }
