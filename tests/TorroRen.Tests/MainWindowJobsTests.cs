@@ -400,7 +400,8 @@ namespace TorroRen.Tests
 			var bundle = Guid.NewGuid();
 			db.Bundles.Insert(bundle, "Утро " + Suffix());
 			App.GetField("_bm", Any).SetValue(null, new BundleManager());
-			var d = new AddPlayerDialog(new AddPlayerDialogModel());
+			var model = new AddPlayerDialogModel();
+			var d = new AddPlayerDialog(model);
 			var ok = F<Button>(d, "buttonOk");
 			F<Entry>(d, "NameEntry").Text = "Плеер";
 			Assert.False(ok.Sensitive);
@@ -412,7 +413,13 @@ namespace TorroRen.Tests
 			Assert.False(ok.Sensitive);
 			F<Entry>(d, "TimeToEntry").Text = "21:00";
 			Assert.True(ok.Sensitive);
-			d.Destroy();
+			// Text typed over the chosen playlist that names none leaves no playlist, and the hidden, mistyped
+			// time does not stop OK.
+			F<Entry>(d, "TimeToEntry").Text = "2x:00";
+			playlists.Entry.Text = "нет такого";
+			Assert.Equal(Guid.Empty, model.PlaylistId);
+			Assert.True(ok.Sensitive);
+			Call(d, "OnOkButtonClicked");
 		}
 
 		// Job 13: on the clients tab a client's data is saved (name shown at once, autoconfirm kept), a user is
@@ -502,6 +509,26 @@ namespace TorroRen.Tests
 			Call(card, "OnSaveActionActivated");
 			Assert.Equal(newClient.ToString(), S("SELECT ClientID FROM players WHERE PlayerID = @p0", player.ToString()));
 			Assert.False(Convert.ToBoolean(Db("SELECT ReelAutoconfirm FROM clients WHERE ClientID = @p0", newClient.ToString())));
+			card.Destroy();
+		}
+
+		// Job 13: a client's name typed in the card's search entry picks that client in the combo, whose rows are
+		// sorted by name, also when the database lists the client elsewhere.
+		[Fact]
+		public void ClientCard_SearchEntryPicksTypedClient()
+		{
+			var db = Start();
+			var s = Suffix();
+			Guid group = Guid.NewGuid(), client = new Guid("ffffffff" + Guid.NewGuid().ToString("N").Substring(8));
+			db.PointsTree.Insert(group, Guid.Empty, "Точка " + s, false);
+			Cm().InsertClient(client, "Яяа " + s, false);
+			Cm().InsertClient(new Guid("00000000" + Guid.NewGuid().ToString("N").Substring(8)), "Яяя " + s, false);
+			var card = new ClientWidget(new PointTreeNode(group, null, "Точка " + s));
+			var clients = F<ComboBoxEntry>(card, "ClientComboBoxEntry");
+			F<Entry>(card, "ClienFindEntry").Text = "Яяа " + s;
+			TreeIter active;
+			clients.GetActiveIter(out active);
+			Assert.Equal(client, (Guid)clients.Model.GetValue(active, 1));
 			card.Destroy();
 		}
 

@@ -310,6 +310,24 @@ namespace TorroRen.Tests
 			}
 		}
 
+		// Job 8: "Сгенерировать" without "Сохранить" first stores and generates the rows shown, a just added playlist
+		// among them.
+		[Fact]
+		public void Programme_GenerateWithoutSave_StoresShownRows()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				PlayerWidget card;
+				Guid pid;
+				var programme = OpenProgramme(db, new[] { "Утро П3" }, out card, out pid);
+				Answer(ResponseType.Yes, Find<Button>(programme, "GenerateButton").Click);
+				card.Destroy();
+
+				Assert.Equal(new[] { "Утро П3" }, db.PlaylistExt.GetPlaylistByPlayer(pid).Select(p => p.Name));
+			}
+		}
+
 		// 025: a row whose end date has passed is invalid and disables Save; moving the end date on enables it. Dates
 		// are typed as the grid shows them.
 		[Fact]
