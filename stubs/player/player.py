@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the external media player that the console starts for a track preview (job 21):
+# Stand-in for the external media player that the console starts for a track preview:
 # ExternalMediaPlayer (010) runs CustomPlayerPath with the quoted address of the track, from ReelWidget (024) and
 # the mediabase commander (021). This program "plays" by fetching the address it is given (http(s)/file URL or a
 # path) and records what it got, one line per run, in .run/player.log of the repository (or $TORROREN_PLAYER_LOG):

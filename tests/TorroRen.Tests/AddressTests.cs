@@ -13,7 +13,7 @@ using static TorroRen.Tests.Widgets;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024 player card, address tab (job 6): CRM company picker (013 over the CRM stand-in, 127.0.0.1:18083),
+	/// 024 player card, address tab: CRM company picker (013 over the CRM stand-in, 127.0.0.1:18083),
 	/// coordinates from the address (014 over the geocoding stand-in, 127.0.0.1:18084), map and saved address.
 	/// </summary>
 	public class AddressTests
@@ -60,7 +60,7 @@ namespace TorroRen.Tests
 			combo.Active = names.IndexOf(company);
 		}
 
-		// Job 6 (address): picking a company fills the address and contacts, geocoding sets the coordinates and the
+		// Picking a company fills the address and contacts, geocoding sets the coordinates and the
 		// map position, and Save stores the address with the coordinates.
 		[Fact]
 		public void PickCompany_Geocode_Save_StoresAddressWithCoordinates()

@@ -6,7 +6,7 @@ using Xunit;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 022: who may do what (job 19), and who counts as a desktop user (job 2).
+	/// 022: who may do what, and who counts as a desktop user.
 	/// </summary>
 	public class AuthorizationTests
 	{

@@ -14,7 +14,7 @@ using static TorroRen.Tests.Widgets;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024: the start of the console (job 1) and the login window (job 2), under Xvfb (DISPLAY).
+	/// 024: the start of the console and the login window, under Xvfb (DISPLAY).
 	/// </summary>
 	public class ConsoleStartTests
 	{
@@ -56,7 +56,7 @@ namespace TorroRen.Tests
 			return logged;
 		}
 
-		// Job 2: the right password lets a desktop user in, with the identity the rest of the session uses.
+		// The right password lets a desktop user in, with the identity the rest of the session uses.
 		[Fact]
 		public void Login_RightPassword_RaisesLoggedWithIdentity()
 		{
@@ -70,7 +70,7 @@ namespace TorroRen.Tests
 			Assert.True(logged.MustSave);
 		}
 
-		// Job 2: a wrong password, a user without the Desktop claim and an empty password are refused with the
+		// A wrong password, a user without the Desktop claim and an empty password are refused with the
 		// program's message, and nobody is logged in.
 		[Theory]
 		[InlineData("Wrong1234", true, "Неверный логин или пароль")]
@@ -85,7 +85,7 @@ namespace TorroRen.Tests
 			Assert.Equal(message, error);
 		}
 
-		// Job 1: started from its build output (024_TorroRenCMS/bin/Debug/net48), the console connects to the database, migrates it and shows the
+		// Started from its build output (024_TorroRenCMS/bin/Debug/net48), the console connects to the database, migrates it and shows the
 		// login window. The run uses the test database: a copy of the configuration points it at port 33061.
 		[Fact]
 		public void Start_ReachesLoginWindow()

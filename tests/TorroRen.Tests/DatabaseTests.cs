@@ -14,7 +14,7 @@ namespace TorroRen.Tests
 		private const string SystemClaim = "http://schemas.xmlsoap.org/ws/2005/05/identity/claims/system";
 		private const string RoleClaim = "http://schemas.microsoft.com/ws/2008/06/identity/claims/role";
 
-		// Job 1: an empty CMSos reaches the last version; a second Migrate changes nothing.
+		// An empty CMSos reaches the last version; a second Migrate changes nothing.
 		[Fact]
 		public void Migrate_TakesEmptyDatabaseToLastVersion_AndRerunIsNoOp()
 		{
@@ -47,7 +47,7 @@ namespace TorroRen.Tests
 			};
 		}
 
-		// Job 2: the login lookup matches login and password exactly (case-sensitive) and brings the claims.
+		// The login lookup matches login and password exactly (case-sensitive) and brings the claims.
 		[Fact]
 		public void LoginLookup_RightPasswordFindsUserWithClaims_WrongOrOtherCaseFindsNothing()
 		{

@@ -52,7 +52,7 @@ public class LibrariesTests
 		}
 	}
 
-	// Job 16: the work log of a day names downloaded tracks from the mediabase; an empty day gives the placeholder row.
+	// The work log of a day names downloaded tracks from the mediabase; an empty day gives the placeholder row.
 	[Fact]
 	public void PlayerLog_ReadsDayWithTrackNamesOrPlaceholder ()
 	{
@@ -77,7 +77,7 @@ public class LibrariesTests
 		}
 	}
 
-	// Job 12: the commander's filter combos, found by name, build the criteria the mediabase counts with;
+	// The commander's filter combos, found by name, build the criteria the mediabase counts with;
 	// a filter data answer refills each combo from its own list.
 	[Fact]
 	public void MediaBaseCommander_CombosBuildFilterCriteria ()
@@ -113,7 +113,7 @@ public class LibrariesTests
 		}
 	}
 
-	// Job 11: the playlist settings dialog saves what was entered, the update period through its "1/2/3/6" combo.
+	// The playlist settings dialog saves what was entered, the update period through its "1/2/3/6" combo.
 	[Fact]
 	public void BundleSettings_SaveWritesEnteredSettings ()
 	{

@@ -178,7 +178,7 @@ namespace TorroRen.Tests
 
 		private static string Suffix() => Guid.NewGuid().ToString("N").Substring(0, 6);
 
-		// Job 3: the tree shows groups with their players; the text filter (name, case-insensitive) and the status
+		// The tree shows groups with their players; the text filter (name, case-insensitive) and the status
 		// filter keep a player only when it matches, with its group above it.
 		[Fact]
 		public void Tree_ShowsGroupsAndPlayers_FiltersByTextAndStatus()
@@ -205,7 +205,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 3 rule: a player is Ok when seen lately, Warning after 20 minutes, Error after a day, and flags an
+		// A player is Ok when seen lately, Warning after 20 minutes, Error after a day, and flags an
 		// expiring licence; a group is Error when any player is, Ok only when all are.
 		[Fact]
 		public void Status_FromLastContactAndExpiry_RollsUpToGroup()
@@ -232,7 +232,7 @@ namespace TorroRen.Tests
 			Assert.Equal(NodeStatus.Status.Error, bad.Status);
 		}
 
-		// Job 4: a new top-level group appears in the tree at once; a player added to a group without a client
+		// A new top-level group appears in the tree at once; a player added to a group without a client
 		// gets the client picked in SelectClientDialog and a ten-year licence; delete puts it in the trash, from
 		// where it is restored.
 		[Fact]
@@ -274,7 +274,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 4 on the root "Новые точки вещания" while it holds no player (as on a fresh database): the client is
+		// On the root "Новые точки вещания" while it holds no player (as on a fresh database): the client is
 		// picked in the dialog and the player is created in the root. The root is its own parent, so a lookup that
 		// walks into its children never ends; a watchdog then ends the test run.
 		[Fact]
@@ -296,7 +296,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 4 rules: a group that holds players is refused with a warning and kept; an empty group is deleted.
+		// A group that holds players is refused with a warning and kept; an empty group is deleted.
 		[Fact]
 		public void DeleteGroup_WithPlayersRefused_EmptyDeleted()
 		{
@@ -322,7 +322,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 4: rename through the name dialog, and moving a group under another client's group hands that
+		// Rename through the name dialog, and moving a group under another client's group hands that
 		// client to the moved group's own players and to those of its subgroups.
 		[Fact]
 		public void Rename_AndMoveGroup_ChangesClientOfItsPlayers()
@@ -358,7 +358,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 5: the group wizard with a new client creates the client, the group and its players with address.
+		// The group wizard with a new client creates the client, the group and its players with address.
 		[Fact]
 		public void GroupWizard_NewClient_CreatesClientGroupAndPlayers()
 		{
@@ -391,7 +391,7 @@ namespace TorroRen.Tests
 			w.Destroy();
 		}
 
-		// Job 5 rule: the player dialog allows OK only with a name and an address, and with a playlist only for a
+		// The player dialog allows OK only with a name and an address, and with a playlist only for a
 		// start time before the end time.
 		[Fact]
 		public void PlayerDialog_NeedsNameAddressAndOrderedTimes()
@@ -422,7 +422,7 @@ namespace TorroRen.Tests
 			Call(d, "OnOkButtonClicked");
 		}
 
-		// Job 13: on the clients tab a client's data is saved (name shown at once, autoconfirm kept), a user is
+		// On the clients tab a client's data is saved (name shown at once, autoconfirm kept), a user is
 		// registered for the client selected when the tab opens, edited with a password change and deleted; a
 		// duplicate login and a wrong old password are refused.
 		[Fact]
@@ -491,7 +491,7 @@ namespace TorroRen.Tests
 			window.Destroy();
 		}
 
-		// Job 13: on a group's client card, picking another client and saving hands the group's players to it and
+		// On a group's client card, picking another client and saving hands the group's players to it and
 		// keeps that client's own settings.
 		[Fact]
 		public void ClientCard_AssignsGroupToClient_KeepsItsSettings()
@@ -512,7 +512,7 @@ namespace TorroRen.Tests
 			card.Destroy();
 		}
 
-		// Job 13: a client's name typed in the card's search entry picks that client in the combo, whose rows are
+		// A client's name typed in the card's search entry picks that client in the combo, whose rows are
 		// sorted by name, also when the database lists the client elsewhere.
 		[Fact]
 		public void ClientCard_SearchEntryPicksTypedClient()
@@ -532,7 +532,7 @@ namespace TorroRen.Tests
 			card.Destroy();
 		}
 
-		// Job 14: the journal lists the user events of the chosen source page by page.
+		// The journal lists the user events of the chosen source page by page.
 		[Fact]
 		public void Journal_FiltersBySource_PagesThroughEvents()
 		{

@@ -14,13 +14,13 @@ using Xunit;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024: the console refuses what the role may not do (job 19), and updates itself at start (job 20).
+	/// 024: the console refuses what the role may not do, and updates itself at start.
 	/// </summary>
 	public class PermissionsTests
 	{
 		private static readonly Assembly Cms = typeof(LoginWindow).Assembly;
 
-		// Job 19: an operator's clicks on the user-account buttons end in the SecurityException that AppCMS's GLib
+		// An operator's clicks on the user-account buttons end in the SecurityException that AppCMS's GLib
 		// handler turns into "Недостаточно прав…", and nothing is written; a SuperAdmin gets the registration window.
 		[Fact]
 		public void ClientsWidget_OperatorRefused_SuperAdminOpensRegistration()
@@ -69,7 +69,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 19: each attributed method demands its resource and operation before it touches anything, so a role
+		// Each attributed method demands its resource and operation before it touches anything, so a role
 		// the rules refuse is stopped at the top of the method.
 		[Theory]
 		[InlineData("MainWindow", "DeleteGroupOrPlayer", "Operator")]
@@ -132,7 +132,7 @@ namespace TorroRen.Tests
 			return Process.Start(new ProcessStartInfo("mono", "TorroRen.CMS.exe") { WorkingDirectory = dir, UseShellExecute = false });
 		}
 
-		// Job 20: with a newer TorroRen.CMS package in the feed, the start puts its files over the program's folder,
+		// With a newer TorroRen.CMS package in the feed, the start puts its files over the program's folder,
 		// exits and the new program is started.
 		[Fact]
 		public void AutoUpdate_NewerPackage_ReplacesFilesAndRelaunches()

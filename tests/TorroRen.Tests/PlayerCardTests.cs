@@ -14,7 +14,7 @@ using static TorroRen.Tests.Widgets;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024 player card (jobs 6-8): general tab with notes, licence tab, renaming, settings tab (PlayerProperties),
+	/// 024 player card: general tab with notes, licence tab, renaming, settings tab (PlayerProperties),
 	/// programme tab (TimesheetExtWidget over PlaylistDirectory, 025 validator, 033 loader, StateProviders).
 	/// The card is built as MainWindow builds it for a selected player, on the test database, under Xvfb.
 	/// </summary>
@@ -72,7 +72,7 @@ namespace TorroRen.Tests
 			Find<Button>(window, "ButtonOK").Click();
 		}
 
-		// Job 6: on the general tab two notes are added and one removed, payouts and the service state set; Save
+		// On the general tab two notes are added and one removed, payouts and the service state set; Save
 		// stores them all.
 		[Fact]
 		public void General_NotesPayoutsServiceState_SavedBySave()
@@ -125,7 +125,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 6: the licence tab stores user and period on Enter, activation on the toggle (expiry = renewal +
+		// The licence tab stores user and period on Enter, activation on the toggle (expiry = renewal +
 		// period), shows the PIN the database makes, and "Отвязать ключ" after the question clears the hardware key.
 		[Fact]
 		public void Licence_EditActivateUnbind_Stored()
@@ -183,7 +183,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 7: the settings tab saves volumes, fades, default step, video size, the report switch and limits;
+		// The settings tab saves volumes, fades, default step, video size, the report switch and limits;
 		// a new tab reads them back.
 		[Fact]
 		public void Settings_Save_ReadBack()
@@ -284,7 +284,7 @@ namespace TorroRen.Tests
 			GLib.Signal.Emit(sheet.Columns[column].CellRenderers[0], "edited", sheet.Model.GetPath(iter).ToString(), text);
 		}
 
-		// Job 8: two playlists added from the directory, a row's hours edited (a mistyped time is ignored), saved,
+		// Two playlists added from the directory, a row's hours edited (a mistyped time is ignored), saved,
 		// then "Установить" saves and queues the generation, which the state provider reports.
 		[Fact]
 		public void Programme_AddEditSaveInstall_StoredAndQueued()
@@ -310,7 +310,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 8: "Сгенерировать" without "Сохранить" first stores and generates the rows shown, a just added playlist
+		// "Сгенерировать" without "Сохранить" first stores and generates the rows shown, a just added playlist
 		// among them.
 		[Fact]
 		public void Programme_GenerateWithoutSave_StoresShownRows()

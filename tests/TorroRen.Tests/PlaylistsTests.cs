@@ -16,7 +16,7 @@ using Xunit;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024 "Плейлисты" tab (job 11), the mediabase commander (job 12) and the track preview (job 21), as the
+	/// 024 "Плейлисты" tab, the mediabase commander and the track preview, as the
 	/// console joins them: the PlaylistWidget over AppCMS's database, playlist manager and mediabase client, under
 	/// Xvfb (DISPLAY), with the MediaBase stand-in on 127.0.0.1:18081 and the stand-in player of stubs/player.
 	/// </summary>
@@ -94,7 +94,7 @@ namespace TorroRen.Tests
 			return new Uri(path);
 		}
 
-		// Job 11: a playlist added on the tab gets files added from the chooser, one and then two at once; the database
+		// A playlist added on the tab gets files added from the chooser, one and then two at once; the database
 		// keeps them in the order the tab shows, and the playlist is known to the playlist manager.
 		[Fact]
 		public void Playlist_AddedAndFilledFromFiles_StoredInShownOrder()
@@ -149,7 +149,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 11: deleting a track removes it from the database and selects the next track; a typed duration is
+		// Deleting a track removes it from the database and selects the next track; a typed duration is
 		// stored, text that is no duration changes nothing.
 		[Fact]
 		public void Track_DeletedAndDurationEdited()
@@ -190,7 +190,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 11: "Перегенерировать программу" queues a new programme for the players ticked in the selector only.
+		// "Перегенерировать программу" queues a new programme for the players ticked in the selector only.
 		[Fact]
 		public void Regenerate_QueuesTickedPlayersOnly()
 		{
@@ -221,7 +221,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Jobs 12 and 21: the commander finds every track with an empty filter, a genre narrows the search and
+		// The commander finds every track with an empty filter, a genre narrows the search and
 		// "Clear" empties the filter again; a ticked track is added to the playlist, and activating a found track
 		// starts the stand-in player on its address.
 		[Fact]
@@ -276,7 +276,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 12: a column hidden in the commander's settings and shown again gets a place of its own, so it can
+		// A column hidden in the commander's settings and shown again gets a place of its own, so it can
 		// be sorted like the others.
 		[Fact]
 		public void CommanderSettings_ColumnShownAgainGetsOwnPlace()
@@ -303,7 +303,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 11: the history of a playlist that also holds a track added from a file shows its mediabase tracks:
+		// The history of a playlist that also holds a track added from a file shows its mediabase tracks:
 		// one deleted, one added.
 		[Fact]
 		public void History_OfPlaylistWithFileTracks()

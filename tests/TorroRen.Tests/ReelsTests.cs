@@ -16,8 +16,8 @@ using Xunit;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024: the reels of a player (job 9: ReelWidget, RequestsManager) and copy / paste of reels and of the music
-	/// schedule, regeneration (job 10: BundleSelectWindow, PointTreeNode, MainWindow's paste, PlaylistExtManager).
+	/// 024: the reels of a player (ReelWidget, RequestsManager) and copy / paste of reels and of the music
+	/// schedule, regeneration (BundleSelectWindow, PointTreeNode, MainWindow's paste, PlaylistExtManager).
 	/// Under Xvfb with the test database; the request test uses the MediaBase stand-in (127.0.0.1:18081).
 	/// </summary>
 	public class ReelsTests
@@ -135,7 +135,7 @@ namespace TorroRen.Tests
 
 		private static PointTreeNode Node(IDatabase db, Guid player) => new PointTreeNode(db.Players.GetAllPlayers().Single(p => p.PlayerID == player));
 
-		// Job 9: a reel opened from a file is added to the plan with the form's times (Apply), then the chosen row is
+		// A reel opened from a file is added to the plan with the form's times (Apply), then the chosen row is
 		// edited (Save); the edited reel stays in the player's reel zone, where "Выбрать ролики" looks for it.
 		[Fact]
 		public void Reel_FromFile_ApplyThenSave_WritesScheduleRow()
@@ -188,7 +188,7 @@ namespace TorroRen.Tests
 			Pump();
 		}
 
-		// Job 9: reels chosen in the mediabase join the list (kept until Apply); "Обновить файл" points a reel at another
+		// Reels chosen in the mediabase join the list (kept until Apply); "Обновить файл" points a reel at another
 		// mediabase track: its file, duration and checksum, and the reel takes the track's name.
 		[Fact]
 		public void Reel_FromMediabase_AddedThenFileRefreshed()
@@ -229,7 +229,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 9: a mistyped time is reported (not as a lost connection that ends the program) and nothing is written,
+		// A mistyped time is reported (not as a lost connection that ends the program) and nothing is written,
 		// neither by Save nor by Apply.
 		[Fact]
 		public void Reel_MistypedTime_ReportedAndNothingWritten()
@@ -263,7 +263,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 9: a client's request for the player is listed (from the mediabase), its schedule shown, and Apply puts
+		// A client's request for the player is listed (from the mediabase), its schedule shown, and Apply puts
 		// the chosen schedule row into the player's plan.
 		[Fact]
 		public void Request_ListedAndItsScheduleApplied()
@@ -307,7 +307,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 10: "Выбрать ролики" lists the source's reels that are not archived, all ticked; pasting that choice on a
+		// "Выбрать ролики" lists the source's reels that are not archived, all ticked; pasting that choice on a
 		// group gives it to every player below (again: no second copy), the source keeps its own, and the reel tab
 		// opened before the paste shows the reels on Refresh.
 		[Fact]
@@ -339,7 +339,7 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// Job 10: pasting the music schedule replaces the target's programme with a copy of the source's (with its
+		// Pasting the music schedule replaces the target's programme with a copy of the source's (with its
 		// reels), and queues the target for generation; "Перегенерировать программу" on a group queues every player.
 		[Fact]
 		public void PasteMusic_ReplacesProgrammeAndQueuesGeneration()

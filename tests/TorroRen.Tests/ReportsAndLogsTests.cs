@@ -19,7 +19,7 @@ using Xunit;
 using PlayLog = TorroRen.CMS.PlayLog;
 using static TorroRen.Tests.Widgets;
 
-// Jobs 15, 17 and 18 as the console joins them: the play-log tab (PlayLog over PlayLogService, 023 and the stand-in on
+// The play-log tab (PlayLog over PlayLogService, 023 and the stand-in on
 // 127.0.0.1:18082, names from the database and the MediaBase stand-in on :18081), the player statistics CSV export and the
 // batch-report wizard (001 presenter and view, 030 workbooks). Uses the test MariaDB and the X display of the test run.
 public class ReportsAndLogsTests
@@ -60,7 +60,7 @@ public class ReportsAndLogsTests
 	static string[] Rows (TreeView table) =>
 		((ListStore)table.Model).Cast<object[]> ().Select (r => string.Join ("|", r)).ToArray ();
 
-	// Job 15: a day typed into the play-log tab lists the player's plays from the play-logs server with start = end - the
+	// A day typed into the play-log tab lists the player's plays from the play-logs server with start = end - the
 	// design's length and "Artist - Title" from the mediabase; a play whose track has no design is left out.
 	[Fact]
 	public void PlayLog_TypedDayListsPlaysWithNames ()
@@ -97,7 +97,7 @@ public class ReportsAndLogsTests
 		}
 	}
 
-	// Job 15 error path: with the play-logs server not answering the tab shows the no-data row instead of failing.
+	// With the play-logs server not answering the tab shows the no-data row instead of failing.
 	[Fact]
 	public void PlayLog_ServerDown_ShowsNoData ()
 	{
@@ -112,7 +112,7 @@ public class ReportsAndLogsTests
 		}
 	}
 
-	// Job 17: "Save As" on the statistics tab with the English version writes every player as a comma-separated row,
+	// "Save As" on the statistics tab with the English version writes every player as a comma-separated row,
 	// the name quoted (quotes doubled).
 	[Fact]
 	public void PlayerStats_SaveAsWritesCsv ()
@@ -155,7 +155,7 @@ public class ReportsAndLogsTests
 		}
 	}
 
-	// Job 18: the wizard as the main window opens it for a group; both workbooks count every play of the checked players
+	// The wizard as the main window opens it for a group; both workbooks count every play of the checked players
 	// (summed over players, the last day of the period included, adverts left out). Each run, also one with no player
 	// ticked, ends with the dialog usable and the final status shown.
 	[Fact]
@@ -226,7 +226,7 @@ public class ReportsAndLogsTests
 		}
 	}
 
-	// Job 18: plays of tracks without a title (or artist) are merged by what they have instead of aborting the batch.
+	// Plays of tracks without a title (or artist) are merged by what they have instead of aborting the batch.
 	[Fact]
 	public void ReportComparer_MergesTracksWithMissingTitle ()
 	{
