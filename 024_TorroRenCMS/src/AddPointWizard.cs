@@ -13,30 +13,28 @@ namespace TorroRen.CMS
 
 		public static Guid AddPlayer (string playerName, Guid pointId, Guid bundleId, Guid clientId, TimeSpan timeFrom, TimeSpan timeTo, string address)
 		{
-			Guid guid = Guid.NewGuid ();
+			Guid playerId = Guid.NewGuid ();
 			// The player row is inserted and named before the clientId check, so an empty clientId
 			// throws after the row exists.
-			AppCMS.Db.Players.InsertNewPlayer (guid, string.Empty, string.Empty, string.Empty);
-			AppCMS.Db.Players.UpdatePlayerName (guid, playerName);
+			AppCMS.Db.Players.InsertNewPlayer (playerId, string.Empty, string.Empty, string.Empty);
+			AppCMS.Db.Players.UpdatePlayerName (playerId, playerName);
 			if (clientId == Guid.Empty) {
 				throw new ArgumentNullException ("clientId");
 			}
-			AppCMS.Db.Players.MovePlayer (guid, pointId, new Guid? (clientId));
+			AppCMS.Db.Players.MovePlayer (playerId, pointId, clientId);
 			// Guid.Empty means no playlist is scheduled for this player.
 			if (bundleId != Guid.Empty) {
-				TorroRen.CMS.AddPointWizard.AddPlaylistToPlayer (guid, bundleId, timeFrom, timeTo);
+				AddPlaylistToPlayer (playerId, bundleId, timeFrom, timeTo);
 			}
-			AppCMS.Db.Players.UpdatePlayerAddress (guid, address, null, null, null, null, null, 0.0, 0.0);
-			AppCMS.Db.Players.UpdatePlayerLicense (guid, null, null, Guid.NewGuid ().ToString (), DefaultLicensePeriod, Hyena.DateTimeUtil.ToTimeT (DateTime.Today), Hyena.DateTimeUtil.ToTimeT (DateTime.Today), Hyena.DateTimeUtil.ToTimeT (DateTime.Today.AddMonths (DefaultLicensePeriod)), true);
-			return guid;
+			AppCMS.Db.Players.UpdatePlayerAddress (playerId, address, null, null, null, null, null, 0.0, 0.0);
+			AppCMS.Db.Players.UpdatePlayerLicense (playerId, null, null, Guid.NewGuid ().ToString (), DefaultLicensePeriod, Hyena.DateTimeUtil.ToTimeT (DateTime.Today), Hyena.DateTimeUtil.ToTimeT (DateTime.Today), Hyena.DateTimeUtil.ToTimeT (DateTime.Today.AddMonths (DefaultLicensePeriod)), true);
+			return playerId;
 		}
 
 		private static void AddPlaylistToPlayer (Guid playerId, Guid bundleId, TimeSpan timeFrom, TimeSpan timeTo)
 		{
-			// playlistManager is this same instance, so Add and SaveData act on one object.
 			PlaylistExtManager playlistExtManager = new PlaylistExtManager (playerId);
 			BundleTreeNode bundleTreeNode = AppCMS.Bm.GetBundleByID (bundleId);
-			PlaylistExtManager playlistManager = playlistExtManager;
 			TimesheetItem timesheetItem = new TimesheetItem ();
 			timesheetItem.PlaylistID = Guid.NewGuid ();
 			timesheetItem.PlayerID = playerId;
@@ -56,20 +54,20 @@ namespace TorroRen.CMS
 			timesheetItem.Video = bundleTreeNode.Video;
 			timesheetItem.WeekDays = (DaysOfTheWeek.Mon | DaysOfTheWeek.Tue | DaysOfTheWeek.Wed | DaysOfTheWeek.Thu | DaysOfTheWeek.Fri | DaysOfTheWeek.Sat | DaysOfTheWeek.Sun);
 			timesheetItem.Reels = new List<TimesheetReelItem> ();
-			playlistManager.Add (timesheetItem);
+			playlistExtManager.Add (timesheetItem);
 			playlistExtManager.SaveData ();
 		}
 
 		public static Guid AddPoint (Guid clientId, string pointName, IEnumerable<AddPlayerDialogModel> players)
 		{
-			Guid guid = Guid.NewGuid ();
+			Guid pointId = Guid.NewGuid ();
 			// Players are added one by one; if one throws, the point and the players added before
 			// it remain.
-			AppCMS.Db.PointsTree.Insert (guid, Guid.Empty, pointName, false);
-			foreach (AddPlayerDialogModel current in players) {
-				TorroRen.CMS.AddPointWizard.AddPlayer (current.Name, guid, current.PlaylistId, clientId, current.TimeFrom, current.TimeTo, current.Address);
+			AppCMS.Db.PointsTree.Insert (pointId, Guid.Empty, pointName, false);
+			foreach (AddPlayerDialogModel player in players) {
+				AddPlayer (player.Name, pointId, player.PlaylistId, clientId, player.TimeFrom, player.TimeTo, player.Address);
 			}
-			return guid;
+			return pointId;
 		}
 
 		public static Guid CreateClientAndAddPoint (string name, string pointName, IEnumerable<AddPlayerDialogModel> players)
@@ -77,19 +75,15 @@ namespace TorroRen.CMS
 			// The client is inserted only after the point and all its players succeed, so a
 			// failure leaves no client row.
 			Guid clientId = Guid.NewGuid ();
-			Guid result;
 			try {
-				Guid guid = TorroRen.CMS.AddPointWizard.AddPoint (clientId, pointName, players);
+				Guid pointId = AddPoint (clientId, pointName, players);
 				AppCMS.Cm.InsertClient (clientId, name, true);
 				AppCMS.Cm.Update ();
-				result = guid;
+				return pointId;
 			} catch (ArgumentOutOfRangeException) {
 				AppCMS.ReportError (new Exception ("Попытка создания узла с пустым ид. Пожалуйста, свяжитесь с разработчиками"), true);
 				throw;
-			} catch (Exception) {
-				throw;
 			}
-			return result;
 		}
 	}
 }
