@@ -104,7 +104,7 @@ namespace TorroRen.CMS
 
 		/// <summary>
 		/// Zones are found by their Z code: 0, 1, 100 and 101. A missing zone shows 0 on its
-		/// slider, and a missing reel zone leaves the resolution boxes at "0".
+		/// slider, and a missing video zone leaves the resolution boxes at "0".
 		/// </summary>
 		protected virtual void ReadPlayerData()
 		{
@@ -116,22 +116,22 @@ namespace TorroRen.CMS
 					// of querying again.
 					var zd = AppCMS.Db.Players.GetZones(_playerId).ToArray();
 					var bg = zd.FirstOrDefault(z => z.Z == 0);
-					var reel = zd.FirstOrDefault(z => z.Z == 1);
-					var bgvideo = zd.FirstOrDefault(z => z.Z == 100);
-					var reelvideo = zd.FirstOrDefault(z => z.Z == 101);
+					var bgVideo = zd.FirstOrDefault(z => z.Z == 1);
+					var reel = zd.FirstOrDefault(z => z.Z == 100);
+					var reelVideo = zd.FirstOrDefault(z => z.Z == 101);
 					BgVolumeScale.Value = bg != null ? bg.Volume : 0;
-					ReelVolumeScale.Value = bgvideo != null ? bgvideo.Volume : 0;
-					BgVideoVolumeScale.Value = reel != null ? reel.Volume : 0;
-					VideoReelVolumeScale.Value = reelvideo != null ? reelvideo.Volume : 0;
+					ReelVolumeScale.Value = reel != null ? reel.Volume : 0;
+					BgVideoVolumeScale.Value = bgVideo != null ? bgVideo.Volume : 0;
+					VideoReelVolumeScale.Value = reelVideo != null ? reelVideo.Volume : 0;
 					// The fade sliders show only FadeCross and BgFadeOut. UpdateFade writes each
 					// slider's value into all the in, out and cross fields, so the values read
 					// here are enough to restore them.
 					CrossfadeScale.Value = bg != null ? bg.Fade.FadeCross : 0;
-					VideoFadeScale.Value = reel != null ? reel.Fade.FadeCross : 0;
+					VideoFadeScale.Value = bgVideo != null ? bgVideo.Fade.FadeCross : 0;
 					ReelsFadeScale.Value = bg != null ? bg.Fade.BgFadeOut : 0;
-					VideoReelFadeScale.Value = reel != null ? reel.Fade.BgFadeOut : 0;
-					WidthCombo.Entry.Text = reel != null ? reel.Width.ToString() : "0";
-					HeightCombo.Entry.Text = reel != null ? reel.Height.ToString() : "0";
+					VideoReelFadeScale.Value = bgVideo != null ? bgVideo.Fade.BgFadeOut : 0;
+					WidthCombo.Entry.Text = bgVideo != null ? bgVideo.Width.ToString() : "0";
+					HeightCombo.Entry.Text = bgVideo != null ? bgVideo.Height.ToString() : "0";
 					// The program step shown is the smallest DefaultDurationS across all zones.
 					DefaultDurationScale.Value = zd.Where(z => z != null).Select(z => z.DefaultDurationS).DefaultIfEmpty().Min();
 				}
