@@ -33,11 +33,11 @@ namespace CMSMySQLLayer
         /// </summary>
         private static readonly FadeParams _DefaultFade = new FadeParams
         {
-            FadeIn = 5,
-            FadeOut = 5,
-            FadeCross = 5,
-            BgFadeIn = 5,
-            BgFadeOut = 5,
+            FadeIn = _DefaultFadeS,
+            FadeOut = _DefaultFadeS,
+            FadeCross = _DefaultFadeS,
+            BgFadeIn = _DefaultFadeS,
+            BgFadeOut = _DefaultFadeS,
         };
         /// <summary>
         /// All-zero fade used for the reel zones of a new player.

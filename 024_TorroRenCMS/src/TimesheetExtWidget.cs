@@ -1053,8 +1053,8 @@ namespace TorroRen.CMS
                                    PlaylistReelRecordID = Guid.NewGuid(),
                                    PlaylistID = program.PlaylistID,
                                    BundleID = bundle.BundleID,
-                                   StartSkip = 1,
-                                   Skip = 5,
+                                   StartSkip = StartSkipDefault,
+                                   Skip = SkipDefault,
                                    Name = bundle.Name,
                                    DesignData = AppCMS.Db.Designs.GetDesignsByBundle(bundle.BundleID).FirstOrDefault()
                                };

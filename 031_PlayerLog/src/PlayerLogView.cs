@@ -62,11 +62,9 @@ namespace PlayerLog
                 StopProtocolLoadingAnimation();
                 _treeModel.Clear();
 
-                const int trackEventCode = 90210;
-
                 // The track counter counts only entries with this code, so a list of 10 entries of
                 // which 3 carry 90210 shows "3". An empty list shows "0".
-                ProtocolsCount = value.Count(x => x.Code == trackEventCode).ToString();
+                ProtocolsCount = value.Count(x => x.Code == downloadTrackEventCode).ToString();
 
                 // Rows are appended in the order given; any sorting comes later from the column
                 // headers.
