@@ -723,7 +723,7 @@ LIMIT 1000";
 						Database.AddParam(dbcmd, "@Notes", bundleSettings.Notes);
 						// The cover is written as bytes in its own RawFormat; a null cover stores
 						// NULL.
-						byte[] cov = bundleSettings.Cover != null ? ((Image)bundleSettings.Cover).ToByteArray(bundleSettings.Cover.RawFormat) : null;
+						byte[] cov = bundleSettings.Cover != null ? bundleSettings.Cover.ToByteArray(bundleSettings.Cover.RawFormat) : null;
 						Database.AddParam(dbcmd, "@Cover", cov);
 						// Tags are stored comma-joined, for example "rock,pop". Reading splits on
 						// commas, so a tag that itself contains a comma comes back as two tags.

@@ -55,7 +55,7 @@ namespace Telvevio.Core.Extensions
 		{
 			// T needs a public constructor taking (int, string). Convert.ToInt32 throws
 			// OverflowException for enum values outside the int range.
-			return (T)Activator.CreateInstance(typeof(T), (int)Convert.ToInt32(value), value.GetEnumDescription());
+			return (T)Activator.CreateInstance(typeof(T), Convert.ToInt32(value), value.GetEnumDescription());
 		}
 	}
 }
