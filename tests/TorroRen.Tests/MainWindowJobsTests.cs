@@ -11,8 +11,8 @@ using Xunit;
 namespace TorroRen.Tests
 {
 	/// <summary>
-	/// 024: the jobs of the main window (3 tree and filters, 4 groups/players/trash/move, 5 wizards), the clients tab
-	/// (13) and the journal (14), driven under Xvfb (DISPLAY) against the test database. Modal dialogs are answered
+	/// 024: the jobs of the main window (tree and filters; groups, players, trash and move; wizards), the clients tab
+	/// and the journal, driven under Xvfb (DISPLAY) against the test database. Modal dialogs are answered
 	/// from a GLib timeout while the program's own Run() waits.
 	/// </summary>
 	public class MainWindowJobsTests : IDisposable
