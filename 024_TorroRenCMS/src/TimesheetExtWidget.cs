@@ -1133,22 +1133,8 @@ namespace TorroRen.CMS
         /// </summary>
         void OnSaveActionActivated(object sender, EventArgs e)
         {
-            var model = (ListStore) PlaylistSheet.Model;
-            if (model != null)
+            if (PutSheetIntoManager())
             {
-                _manager.Clear();
-                
-                TreeIter iter;
-                if (model.GetIterFirst(out iter))
-                {
-                    do
-                    {
-                        var playlist = (TimesheetItem) model.GetValue(iter, 0);    
-                        _manager.Add(playlist);
-                    }
-                    while (model.IterNext(ref iter));
-                }
-
                 var logMessage = string.Format("Сохранение данных для плеера [{0}]...", _activePlayerId);
                 _logger.Info(logMessage);
                 _logger.Debug("SaveData for player [{0}]", _activePlayerId);
@@ -1158,6 +1144,28 @@ namespace TorroRen.CMS
                 _logger.Info(logMessage);
                 _logger.Debug("SaveData for player [{0}] done", _activePlayerId);
             }
+        }
+
+        /// <summary>
+        /// Replaces the manager's contents by the table's rows; false when the table has no model.
+        /// </summary>
+        bool PutSheetIntoManager()
+        {
+            var model = (ListStore) PlaylistSheet.Model;
+            if (model == null)
+                return false;
+            _manager.Clear();
+            TreeIter iter;
+            if (model.GetIterFirst(out iter))
+            {
+                do
+                {
+                    var playlist = (TimesheetItem) model.GetValue(iter, 0);    
+                    _manager.Add(playlist);
+                }
+                while (model.IterNext(ref iter));
+            }
+            return true;
         }
 
         /// <summary>
@@ -1192,20 +1200,7 @@ namespace TorroRen.CMS
             if (response == ResponseType.Yes)
             {
                 PlaylistGenerateTimeLabel.Text = "Получение статуса плейлиста...";
-                var model = (ListStore) PlaylistSheet.Model;
-                if (model != null)
-                {
-                    _manager.Clear();
-                    TreeIter iter;
-                    if (model.GetIterFirst(out iter))
-                    {
-                        do
-                        {
-                            _manager.Add((TimesheetItem) model.GetValue(iter, 0));
-                        }
-                        while (model.IterNext(ref iter));
-                    }
-                }
+                PutSheetIntoManager();
                 var exception = WaitOperationInvoker.InvokeOperation(() =>
                 {
                     try
