@@ -200,14 +200,12 @@ namespace CMSMySQLLayer
         /// <summary>
         /// Удаление события
         /// </summary>
-        public void DeleteUserEventLog(Guid id)
+        public void DeleteUserEventLog(long id)
         {
             using (IDbCommand dbcmd = dbconn.CreateCommand())
             {
                 dbcmd.CommandText = SqlDeleteUserEventLog;
-                // The Guid is sent as its string form, while the Id column is read elsewhere with
-                // GetLong, so the value is compared against Id as text.
-                Database.AddParam(dbcmd, "@id", id.ToString());
+                Database.AddParam(dbcmd, "@id", id);
                 TryExecuteNonQuery(dbcmd);
             }
         }

@@ -69,11 +69,11 @@ namespace CMSMySQLLayer
         private const string sqlBatchInsertLoop = "INSERT INTO CMSos.CoreZoneLoops (" +
                                                     "ZoneLoopID, " +
                                                     "ZoneID, " +
-                                                    "Start, " +
-                                                    "End, " +
                                                     "LengthS, " +
                                                     "FixedSpots, " +
-                                                    "Overbookable" +
+                                                    "Overbookable, " +
+                                                    "Start, " +
+                                                    "End" +
                                                     ") VALUES ";
 
         // Add new ZoneLoop

@@ -19,6 +19,6 @@ namespace DbLayer.Interface
 
         void InsertUserEventLog(UserEventLog userEventLog);
 
-        void DeleteUserEventLog(Guid id);
+        void DeleteUserEventLog(long id);
     }
 }

@@ -68,5 +68,46 @@ namespace TorroRen.Tests
 				Assert.Null(accounts.GetUserAccount("nobody", "Secret123"));
 			}
 		}
+
+		// A journal entry is deleted by its numeric id; the other entries stay.
+		[Fact]
+		public void UserEventLog_DeletedById_OthersStay()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				var at = new DateTime(2001, 2, 3, 4, 5, 6);
+				foreach (var message in new[] { "удалить", "оставить" })
+					db.UserEventLogs.InsertUserEventLog(new UserEventLog { UserAccountId = Guid.NewGuid(), UserAccountLogin = "log", ClientName = "", EventSourceId = 9, Message = message, CreatedTimeUtc = at });
+				var logs = db.UserEventLogs.GetUserEventLogs(9, at.AddSeconds(-1), at.AddSeconds(1), 0, 10).ToList();
+				db.UserEventLogs.DeleteUserEventLog(logs.Single(l => l.Message == "удалить").Id);
+				Assert.Equal(new[] { "оставить" }, db.UserEventLogs.GetUserEventLogs(9, at.AddSeconds(-1), at.AddSeconds(1), 0, 10).Select(l => l.Message));
+			}
+		}
+
+		// Loops inserted in one batch read back with every field in its place.
+		[Fact]
+		public void ZoneLoops_BatchInsert_ReadBackAsWritten()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				var pid = Guid.NewGuid();
+				db.Players.InsertNewPlayer(pid, "1.0", "HW-" + pid, "MAC-" + pid);
+				var zone = db.Players.GetZones(pid).First().ZoneID;
+				var loops = new[]
+				{
+					new ZoneLoop { ZoneLoopID = Guid.NewGuid(), ZoneID = zone, Start = 1000, End = 5000, LengthS = 60, FixedSpots = true, Overbookable = false },
+					new ZoneLoop { ZoneLoopID = Guid.NewGuid(), ZoneID = zone, Start = 7000, End = 9000, LengthS = 30, FixedSpots = false, Overbookable = true },
+				};
+				new DbZoneLoops(db).BatchInsert(loops);
+				foreach (var loop in loops)
+				{
+					var read = db.ZoneLoops.GetZoneLoop(loop.ZoneLoopID);
+					Assert.Equal(new object[] { zone, loop.Start, loop.End, loop.LengthS, loop.FixedSpots, loop.Overbookable },
+						new object[] { read.ZoneID, read.Start, read.End, read.LengthS, read.FixedSpots, read.Overbookable });
+				}
+			}
+		}
 	}
 }
