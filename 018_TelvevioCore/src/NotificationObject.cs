@@ -2,6 +2,7 @@ namespace Telvevio.Core
 {
 	using System;
 	using System.ComponentModel;
+	using System.Runtime.CompilerServices;
 
 	using Extensions;
 
@@ -28,9 +29,8 @@ namespace Telvevio.Core
 		/// Вызывает событие <see cref="PropertyChanged"/> для оповещения интегрированного клиента об изменении свойства модели данных.
 		/// </summary>
 		/// <param name="propertyName">Имя свойства модели данных.</param>
-		protected virtual void RaisePropertyChanged(string propertyName = null)
+		protected virtual void RaisePropertyChanged([CallerMemberName] string propertyName = null)
 		{
-			// A null name is rejected by OnPropertyChanged, so callers must always pass a name.
 			OnPropertyChanged(propertyName);
 		}
 
@@ -41,7 +41,7 @@ namespace Telvevio.Core
 		/// <param name="source">Источник значения</param>
 		/// <param name="target">Значение свойства, которое необходимо изменить</param>
 		/// <param name="propertyName">Имя свойства модели данных</param>
-		protected virtual void SetValue<T>(T source, ref T target, string propertyName = null)
+		protected virtual void SetValue<T>(T source, ref T target, [CallerMemberName] string propertyName = null)
 		{
 			// The event fires only when Equals reports a difference between old and new value.
 			if (this.SetValueTo(source, ref target))
