@@ -148,12 +148,10 @@ namespace MediaBaseCommander
 
 		public void FilterTracks()
 		{
+			_filteredTracks.Clear();
 			var count = _mbClient.Count(CurrentFilter);
-			// With no matches the previous filter results are left in place rather than cleared.
 			if (count <= 0)
 				return;
-
-			_filteredTracks.Clear();
 
 			// Offset and count are overwritten so one request returns every matching track.
 			CurrentFilter.Offset = 0;

@@ -92,6 +92,7 @@ namespace MediaBaseCommander
 			_view.FilterRequested += ViewOnRaiseFilterRequested;
 
 			_view.TracksAdded += ViewOnRaiseTracksAdded;
+			_view.TracksRemoved += ViewOnRaiseTracksRemoved;
 			_view.HistoryWindowRequested += ViewOnRaiseHistoryWindowRequested;
 			_view.PreferencesWindowRequested += ViewOnRaisePreferencesWindowRequested;
 
@@ -117,6 +118,7 @@ namespace MediaBaseCommander
 			_view.FilterRequested -= ViewOnRaiseFilterRequested;
 
 			_view.TracksAdded -= ViewOnRaiseTracksAdded;
+			_view.TracksRemoved -= ViewOnRaiseTracksRemoved;
 			_view.HistoryWindowRequested -= ViewOnRaiseHistoryWindowRequested;
 			_view.PreferencesWindowRequested -= ViewOnRaisePreferencesWindowRequested;
 
@@ -191,6 +193,19 @@ namespace MediaBaseCommander
 				trackInfo.Checked = false;
 				
 				_model.AddTrack(trackInfo);
+			}
+
+			_view.PlaylistTracks = _model.PlaylistTracks;
+			_view.TotalPlaylistTracksCount = _model.PlaylistTracks.Count.ToString();
+			var timeSpan = TimeSpan.FromMilliseconds(_model.PlaylistTracks.Sum(x => x.Duration.TotalMilliseconds));
+			_view.TotalPlaylistTracksDuration = FormatTimeSpan(timeSpan);
+		}
+
+		private void ViewOnRaiseTracksRemoved(object sender, EventArgs<System.Collections.Generic.IEnumerable<TrackInfoCommanderDecorator>> eventArgs)
+		{
+			foreach (var trackInfo in eventArgs.Parameter)
+			{
+				_model.RemoveTrack(trackInfo);
 			}
 
 			_view.PlaylistTracks = _model.PlaylistTracks;

@@ -210,15 +210,14 @@ namespace MediaBaseCommander
 				return _columns;
 			}
 			// ColumnsChanged handlers are detached while columns are rebuilt. Otherwise every
-			// RemoveColumn and Append would fire them and rewrite Index values mid-rebuild.
+			// RemoveColumn and Append would fire them and rewrite Index values mid-rebuild. The
+			// rebuild methods attach them again, once, when they end.
 			set
 			{
 				DisableColumnMovedEventHandlers();
 
 				_columns = value;
 				CreateColumns();
-
-				EnableColumnMovedEventHandlers();
 			}
 		}
 
@@ -540,7 +539,7 @@ namespace MediaBaseCommander
 		private void TreePlaylistViewOnColumnsChanged(object sender, EventArgs eventArgs)
 		{
 			var index = 0;
-			foreach (var column in treeTracksView.Columns.Select(treeViewColumn => Columns.FirstOrDefault(x => x.DisplayName == treeViewColumn.Title)))
+			foreach (var column in treePlaylistView.Columns.Select(treeViewColumn => Columns.FirstOrDefault(x => x.DisplayName == treeViewColumn.Title)))
 			{
 				if (column != null)
 				{
@@ -555,7 +554,7 @@ namespace MediaBaseCommander
 		private void TreeTracksViewOnColumnsChanged(object sender, EventArgs eventArgs)
 		{
 			var index = 0;
-			foreach (var column in treePlaylistView.Columns.Select(treeViewColumn => Columns.FirstOrDefault(x => x.DisplayName == treeViewColumn.Title)))
+			foreach (var column in treeTracksView.Columns.Select(treeViewColumn => Columns.FirstOrDefault(x => x.DisplayName == treeViewColumn.Title)))
 			{
 				if (column != null)
 				{
@@ -590,9 +589,9 @@ namespace MediaBaseCommander
 			var selectedRows = treeTracksView.Selection.GetSelectedRows(out list);
 			var selectedRowsCount = selectedRows.Length;
 			// A plain single click with nothing ticked falls through untouched, so ordinary single
-			// selection does not tick a track. Once any track is ticked, or more than one row is
-			// selected, clicks act as tick toggles.
-			if (FilterTracks.Any(x => x.Checked) || selectedRowsCount > 1)
+			// selection does not tick a track. Once any track is ticked and a row is selected, or
+			// more than one row is selected, clicks act as tick toggles.
+			if (FilterTracks.Any(x => x.Checked) && selectedRowsCount > 0 || selectedRowsCount > 1)
 			{
 				TrackInfoExCore.TrackInfoCommanderDecorator be;
 				// Every selected row except the last is forced to ticked and kept selected; only
@@ -642,7 +641,7 @@ namespace MediaBaseCommander
 			TreeModel list;
 			var selectedRows = treePlaylistView.Selection.GetSelectedRows(out list);
 			var selectedRowsCount = selectedRows.Length;
-			if (PlaylistTracks.Any(x => x.Checked) || selectedRowsCount > 1)
+			if (PlaylistTracks.Any(x => x.Checked) && selectedRowsCount > 0 || selectedRowsCount > 1)
 			{
 				TrackInfoExCore.TrackInfoCommanderDecorator be;
 				for (var i = 0; i < selectedRows.Length - 1; i++)
@@ -1167,7 +1166,7 @@ namespace MediaBaseCommander
 							if (_playlistStore != null && args.Path != null)
 							{
 								var treePath = new TreePath(args.Path);
-								var item = _playlistStore.GetValue<TrackInfoExCore.TrackInfoCommanderDecorator>(treePath, 0);
+								var item = _playlistStore.GetValue<TrackInfoExCore.TrackInfoCommanderDecorator>(_playlistFilter.ConvertPathToChildPath(treePath), 0);
 								if (item != null)
 								{
 									item.Checked = !item.Checked;

@@ -249,6 +249,9 @@ namespace TorroRen.Tests
 					genre.Entry.Text = "Jazz";
 					Call(view, "OnButtonSearchClicked", null, EventArgs.Empty);
 					Assert.Equal(2, view.FilterTracks.Count);
+					genre.Entry.Text = "Нет такого жанра";
+					Call(view, "OnButtonSearchClicked", null, EventArgs.Empty);
+					Assert.Empty(view.FilterTracks);
 					Call(view, "OnButtonClearClicked", null, EventArgs.Empty);
 					Assert.Equal("", genre.Entry.Text);
 					Call(view, "OnButtonSearchClicked", null, EventArgs.Empty);
@@ -271,6 +274,88 @@ namespace TorroRen.Tests
 				finally
 				{
 					Environment.SetEnvironmentVariable("TORROREN_PLAYER_LOG", null);
+					view.Destroy();
+				}
+			}
+		}
+
+		/// <summary>The commander on a new playlist, as the playlists tab opens it, with every track found.</summary>
+		private static MediaBaseCommanderView OpenCommander(Database db, Guid bundleId)
+		{
+			Application.Init();
+			db.Bundles.Insert(bundleId, "Вечер");
+			var model = MediaBaseCommanderModelCreator.GetModel(new Guid[0], bundleId, db, new MediaBaseClient(MediaServerUri));
+			var view = new MediaBaseCommanderView("Вечер");
+			new MediaBaseCommanderPresenter(model, view, MediaServerUri + "/mediadata", "player");
+			Call(view, "OnButtonSearchClicked", null, EventArgs.Empty);
+			return view;
+		}
+
+		// In the playlist filtered by its quick search, the tick of a shown row ticks that track, and "Удалить"
+		// takes the ticked track out of the playlist and its designs; a ticked found track whose selected row
+		// the quick search hides breaks nothing.
+		[Fact]
+		public void Commander_TickedTracksRemovedFromFilteredPlaylist()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				var bundleId = Guid.NewGuid();
+				var view = OpenCommander(db, bundleId);
+				var errors = new System.Collections.Generic.List<object>();
+				GLib.UnhandledExceptionHandler record = a => { errors.Add(a.ExceptionObject); a.ExitApplication = false; };
+				GLib.ExceptionManager.UnhandledException += record;
+				try
+				{
+					foreach (var track in view.FilterTracks.Where(t => t.Id == Summer || t.Id == Coffee))
+						track.Checked = true;
+					Call(view, "OnBtnAddClicked", null, EventArgs.Empty);
+					Assert.Equal(new[] { Coffee, Summer }, view.PlaylistTracks.Select(t => t.Id));
+
+					Field<Entry>(view, "entryPlaylistFilter").Text = "Летний";
+					var toggle = Field<TreeView>(view, "treePlaylistView").Columns.Single(c => c.Title == "Выбран").CellRenderers.OfType<CellRendererToggle>().Single();
+					GLib.Signal.Emit(toggle, "toggled", "0");
+					Assert.Equal(new[] { Summer }, view.PlaylistTracks.Where(t => t.Checked).Select(t => t.Id));
+					Call(view, "OnBtnDeleteClicked", null, EventArgs.Empty);
+					Assert.Equal(new[] { Coffee }, view.PlaylistTracks.Select(t => t.Id));
+					Assert.Equal(new[] { Coffee.ToString() }, db.Designs.GetDesignsByBundle(bundleId).Select(d => d.URN));
+
+					view.FilterTracks.First(t => t.Id == Coffee).Checked = true;
+					var tracks = Field<TreeView>(view, "treeTracksView");
+					tracks.Selection.SelectPath(new TreePath("0"));
+					Field<Entry>(view, "entryTrackFilter").Text = "Skyline";
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					GLib.ExceptionManager.UnhandledException -= record;
+					view.Destroy();
+				}
+			}
+		}
+
+		// A column dragged to another place in the found tracks stays there as it is (that view is not built
+		// again), takes that place in the playlist too, and the order is what the commander keeps.
+		[Fact]
+		public void Commander_ColumnMovedInTracksFollowedByPlaylist()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				var view = OpenCommander(db, Guid.NewGuid());
+				var tracks = Field<TreeView>(view, "treeTracksView");
+				var playlist = Field<TreeView>(view, "treePlaylistView");
+				try
+				{
+					var moved = tracks.Columns[2];
+					tracks.MoveColumnAfter(moved, tracks.Columns[0]);
+					Assert.Same(moved, tracks.Columns[1]);
+					Assert.Equal(1, view.Columns.Single(c => c.DisplayName == moved.Title).Index);
+					Assert.Equal(tracks.Columns.Select(c => c.Title), playlist.Columns.Select(c => c.Title));
+				}
+				finally
+				{
+					tracks.MoveColumnAfter(tracks.Columns[1], tracks.Columns[2]);
 					view.Destroy();
 				}
 			}
