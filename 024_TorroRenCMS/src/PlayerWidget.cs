@@ -828,17 +828,17 @@ namespace TorroRen.CMS
 		{
 			try
 			{
-				// The player is renamed to the chosen company only when the combo text differs
-				// from the current name.
+				// The player is renamed to the chosen company only when the combo text is not
+				// empty and differs from the current name.
 				if (comboCompany.Entry.Text != Point.Name)
 				{
 					if (!string.IsNullOrEmpty(comboCompany.Entry.Text))
 					{
 						PlayerNameEntry.Text = comboCompany.Entry.Text;
-					}
 
-					AppCMS.Db.Players.UpdatePlayerName(Point.PlayerId, comboCompany.Entry.Text);
-					AppCMS.MainWin.UpdatePointsTree();
+						AppCMS.Db.Players.UpdatePlayerName(Point.PlayerId, comboCompany.Entry.Text);
+						AppCMS.MainWin.UpdatePointsTree();
+					}
 				}
 			}
 			catch (Exception ex)
@@ -1169,6 +1169,9 @@ namespace TorroRen.CMS
 				// Clearing first keeps a single marker on the map.
 				_moverlay.Markers.Clear();
 				_moverlay.Markers.Add(new GMarkerGoogle(point, GMarkerGoogleType.red_pushpin));
+				// The shown point is the one the address is saved with.
+				_coordLat = point.Lat;
+				_coordLong = point.Lng;
 				GeoMap.Position = point;
 				GeoMap.ChildVisible = true;
 				_logger.Info("Обновление карты завершено");

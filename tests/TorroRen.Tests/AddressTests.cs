@@ -89,6 +89,39 @@ namespace TorroRen.Tests
 			}
 		}
 
+		// Coordinates typed by hand are the ones saved with the address; a company field left empty renames
+		// nothing.
+		[Fact]
+		public void TypedCoordinates_SavedWithAddress_EmptyCompanyKeepsName()
+		{
+			TestDb.SignIn("SuperAdmin");
+			using (var db = TestDb.Open())
+			{
+				Guid pid;
+				var name = "Точка " + Guid.NewGuid().ToString("N").Substring(0, 6);
+				var widget = OpenAddressTab(db, name, out pid);
+				Find<ComboBoxEntry>(widget, "comboCompany").Entry.Text = "";
+				Find<Entry>(widget, "entryLatitude").Text = "59.93863";
+				Find<Entry>(widget, "entryLongitude").Text = "30.31413";
+				var boxes = GLib.Timeout.Add(50, () =>
+				{
+					foreach (var box in Gtk.Window.ListToplevels().OfType<MessageDialog>().Where(w => w.Visible))
+						box.Respond(ResponseType.Close);
+					return true;
+				});
+				((Gtk.Action)typeof(PlayerWidget).GetField("saveAddressAction", BindingFlags.NonPublic | BindingFlags.Instance)
+					.GetValue(widget)).Activate();
+				GLib.Source.Remove(boxes);
+				widget.Destroy();
+
+				string place, address, room, contact, email, phone;
+				double lat, lon;
+				db.Players.GetPlayerAddress(pid, out place, out address, out room, out contact, out email, out phone, out lat, out lon);
+				Assert.Equal(new[] { 59.93863, 30.31413 }, new[] { lat, lon });
+				Assert.Equal(name, db.Players.GetAllPlayers().Single(p => p.PlayerID == pid).Name);
+			}
+		}
+
 		// A name repeated in the CRM is listed with "_ID:n": picking it fills that company, and the place name
 		// drops the suffix.
 		[Fact]
