@@ -1159,6 +1159,18 @@ namespace TorroRen.CMS
                 _logger.Info(status);
                 _logger.Debug("Saving reel data {0} [{1}]", rec.Name, rec.ReelRecordID);
 
+                // The widgets are read here, on the GUI thread, as Apply reads them.
+                try
+                {
+                    WriteFieldsToRecord(rec);
+                }
+                catch (FormatException formatException)
+                {
+                    // A mistyped time is reported and nothing is saved.
+                    AppCMS.ReportCommonError(formatException);
+                    return;
+                }
+
                 var waitwnd = new WaitWindow(false)
                 {
                     Message = "Сохранение даннных...",
@@ -1167,15 +1179,12 @@ namespace TorroRen.CMS
                 waitwnd.ShowAll();
 
                 Parent.Parent.Parent.Parent.Parent.Sensitive = false;
-                // WriteFieldsToRecord runs inside the delegate, on the pool thread, and reads
-                // widget values from there.
                 var principal = System.Threading.Thread.CurrentPrincipal;
                 Func<Exception> update = () =>
                         {
                             System.Threading.Thread.CurrentPrincipal = principal;
                             try
                             {
-                                WriteFieldsToRecord(rec);
                                 rec.Archived = false;
                                 AppCMS.Db.Bundles.UpdateArchive(rec.BundleID, rec.Archived);
                                 AppCMS.Db.Reels.Update(rec.ReelData);
@@ -1204,8 +1213,7 @@ namespace TorroRen.CMS
 
                 if (ex != null)
                 {
-                    // A mistyped time is reported without quitting; other errors are connection errors.
-                    if (ex is FormatException) AppCMS.ReportCommonError(ex); else AppCMS.ReportError(ex);
+                    AppCMS.ReportError(ex);
                 }
 
                 ScheduleTable.QueueDraw();
@@ -1320,8 +1328,9 @@ namespace TorroRen.CMS
 
 		void OnTimeBeginEntryChanged (object sender, EventArgs e)
 		{
-			// TimeSpan.Parse throws on text that is not a time, such as a half-typed entry.
-			if (_reel.FromTime != TimeSpan.Parse(TimeBeginEntry.ActiveText))
+			// Text that is not a time yet, such as a half-typed entry, is no change to log.
+			TimeSpan time;
+			if (TimeSpan.TryParse(TimeBeginEntry.ActiveText, out time) && _reel.FromTime != time)
 			{
 				_logger.Info("Для ролика {0} [{1}] изменилось время начала: {2} (было {3})",
 					_reel.Name, _reel.ReelRecordID, TimeBeginEntry.ActiveText, _reel.FromTime);
@@ -1334,7 +1343,8 @@ namespace TorroRen.CMS
 
 		void OnTimeEndEntryChanged (object sender, EventArgs e)
 		{
-			if (_reel.ToTime != TimeSpan.Parse(TimeEndEntry.ActiveText))
+			TimeSpan time;
+			if (TimeSpan.TryParse(TimeEndEntry.ActiveText, out time) && _reel.ToTime != time)
 			{
                 var status = string.Format("Для ролика {0} [{1}] изменилось время завершения: {2} (было {3})",
                     _reel.Name, _reel.ReelRecordID, TimeEndEntry.ActiveText, _reel.ToTime);
@@ -1653,20 +1663,42 @@ namespace TorroRen.CMS
                         if (bundle != null)
                         {
                             AppCMS.Db.Bundles.UpdateArchive(bundle.BundleID, false);
-                            _reel = new ReelRecord(info.Id.ToString(), TimeSpan.FromMilliseconds(design.DurationMs))
+                            // The reel, the list and the widgets belong to the GUI thread: the reel is
+                            // added there, and this task waits for it and fails with its error.
+                            // LoadReels in the continuation refreshes the view afterwards.
+                            Exception error = null;
+                            var added = new System.Threading.ManualResetEvent(false);
+                            Application.Invoke((p, b) =>
                             {
-                                BundleID = bundle.BundleID,
-                                Name = bundle.Name
-                            };
-                            WriteFieldsToRecord(_reel);
+                                try
+                                {
+                                    _reel = new ReelRecord(info.Id.ToString(), TimeSpan.FromMilliseconds(design.DurationMs))
+                                    {
+                                        BundleID = bundle.BundleID,
+                                        Name = bundle.Name
+                                    };
+                                    WriteFieldsToRecord(_reel);
 
-                            // _reels is changed here from the task thread. LoadReels in the
-                            // continuation refreshes the view afterwards.
-                            _reels.Insert(0, _reel);
-                            var status = string.Format("Для плеера {0} добавлен ролик из медиабазы: {1} [{2}]", _activePlayerId, _reel.Name, _reel.ReelRecordID);
-                            _logger.Info(status);
-                            _logger.Debug("For player {0} added mediabase reel {1} [{2}]", _activePlayerId, _reel.Name, _reel.ReelRecordID);
-                            Dirty(true);
+                                    _reels.Insert(0, _reel);
+                                    var status = string.Format("Для плеера {0} добавлен ролик из медиабазы: {1} [{2}]", _activePlayerId, _reel.Name, _reel.ReelRecordID);
+                                    _logger.Info(status);
+                                    _logger.Debug("For player {0} added mediabase reel {1} [{2}]", _activePlayerId, _reel.Name, _reel.ReelRecordID);
+                                    Dirty(true);
+                                }
+                                catch (Exception exception)
+                                {
+                                    error = exception;
+                                }
+                                finally
+                                {
+                                    added.Set();
+                                }
+                            });
+                            added.WaitOne();
+                            if (error != null)
+                            {
+                                throw error;
+                            }
                         }
                     }
 

@@ -229,12 +229,13 @@ namespace TorroRen.Tests
 			}
 		}
 
-		// A mistyped time is reported (not as a lost connection that ends the program) and nothing is written,
-		// neither by Save nor by Apply.
+		// A time typed half way fails nothing; a mistyped time is reported (not as a lost connection that ends
+		// the program) and nothing is written, neither by Save nor by Apply.
 		[Fact]
 		public void Reel_MistypedTime_ReportedAndNothingWritten()
 		{
-			GLib.UnhandledExceptionHandler keepRunning = a => a.ExitApplication = false;
+			var errors = new List<object>();
+			GLib.UnhandledExceptionHandler keepRunning = a => { errors.Add(a.ExceptionObject); a.ExitApplication = false; };
 			GLib.ExceptionManager.UnhandledException += keepRunning;
 			try
 			{
@@ -245,13 +246,14 @@ namespace TorroRen.Tests
 					var widget = Open(player);
 					var dialogs = AnswerDialogs(() =>
 					{
+						Type(widget, "TimeEndEntry", "2:");
 						Type(widget, "TimeBeginEntry", "1");
 						Type(widget, "TimeBeginEntry", "1:");
 						Run(widget, "saveAction");
-						// The failed Save reloads the form from the stored row: the mistake is typed again.
-						Type(widget, "TimeBeginEntry", "1:");
+						// The failed Save keeps the form as typed, mistake included.
 						Run(widget, "applyAction");
 					});
+					Assert.Empty(errors);
 					Assert.Equal(2, dialogs.Count);
 					Assert.All(dialogs, text => Assert.DoesNotContain("Ошибка подключения", text));
 					Assert.Equal(9 * 3600, db.Reels.GetReelRecordsByPlayer(player).Single().StartTimeS);
