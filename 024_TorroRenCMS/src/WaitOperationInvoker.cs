@@ -28,12 +28,17 @@ namespace TorroRen.CMS
                     Application.RunIteration();
                 }
             }
-            // Exceptions thrown by operation resurface here, and then the window is never
-            // destroyed and the main window stays insensitive.
-            var result = run.EndInvoke(ar);
-            waitWindow.Destroy();
-            AppCMS.MainWin.Sensitive = true;
-            return result;
+            // Exceptions thrown by operation resurface here, after the window is destroyed and
+            // the main window made sensitive again.
+            try
+            {
+                return run.EndInvoke(ar);
+            }
+            finally
+            {
+                waitWindow.Destroy();
+                AppCMS.MainWin.Sensitive = true;
+            }
         }
     }
 }
