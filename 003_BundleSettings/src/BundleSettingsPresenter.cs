@@ -131,18 +131,20 @@ namespace BundleSettings
             mediaBaseView.RaiseTagsAdded +=
                 (o, eventArgs) =>
                 {
-                    // Tags already in the model are dropped, but duplicates inside the selection
-                    // itself are kept.
-                    var tagsForAdd = eventArgs.Parameter.Where(x => _model.Tags.All(y => x != y)).ToList();
+                    // Tags already shown are dropped, but duplicates inside the selection itself are
+                    // kept. The view's list changes, and the model only on commit, so cancel
+                    // restores the model's tags.
+                    var tags = _view.Tags;
+                    var tagsForAdd = eventArgs.Parameter.Where(x => tags.All(y => x != y)).ToList();
                     
                     if (tagsForAdd.Any())
                     {
-                        _model.Tags.AddRange(tagsForAdd);
+                        tags.AddRange(tagsForAdd);
                     }
 
-                    // The model list is passed to the view on every add, even when nothing new was
+                    // The list is passed to the view on every add, even when nothing new was
                     // added.
-                    RefreshTags();
+                    _view.Tags = tags;
                 };
 
             mediaBaseView.RaiseViewClosed +=
@@ -154,9 +156,11 @@ namespace BundleSettings
 
         private void OnRaiseTagDeleted(object sender, EventArgs<string> args)
         {
-            _model.Tags.Remove(args.Parameter);
+            // As on add, the view's list changes and the model keeps its tags until commit.
+            var tags = _view.Tags;
+            tags.Remove(args.Parameter);
 
-            RefreshTags();
+            _view.Tags = tags;
         }
 
         private void OnRaiseTagChanged(object sender, EventArgs<Tuple<string, string>> args)

@@ -136,4 +136,31 @@ public class LibrariesTests
 			Assert.Equal (BundleUpdatePeriods.HalfYear, saved.UpdatePeriod);
 		}
 	}
+
+	// A tag deleted in the playlist settings comes back when the changes are cancelled.
+	[Fact]
+	public void BundleSettings_DeletedTagBackOnCancel ()
+	{
+		InitGtk ();
+		TestDb.SignIn ("SuperAdmin");
+		using (var db = TestDb.Open ()) {
+			var bid = Guid.NewGuid ();
+			db.Bundles.Insert (bid, "Теги");
+			var root = new BundleSettings.SettingsRoot (bid, db, new MediaBaseClient (MediaServerUri), true);
+			var view = (BundleSettings.BundleSettingsView)root.View;
+			System.Action<string> call = name => view.GetType ().GetMethod (name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke (view, new object [] { null, EventArgs.Empty });
+			try {
+				root.View.Tags = new [] { "Утро", "Кофе" };
+				root.View.Commit ();
+				var tags = (Gtk.TreeView)view.GetType ().GetField ("treeviewTags", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (view);
+				tags.Selection.SelectPath (new Gtk.TreePath ("1"));
+				call ("OnButtonRemoveTagClicked");
+				Assert.Equal (new [] { "Утро" }, root.View.Tags);
+				call ("OnRevertToSavedActionActivated");
+				Assert.Equal (new [] { "Утро", "Кофе" }, root.View.Tags);
+			} finally {
+				view.Destroy ();
+			}
+		}
+	}
 }
