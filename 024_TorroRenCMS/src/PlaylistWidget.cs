@@ -848,12 +848,13 @@ namespace TorroRen.CMS
 			}
 			var waitWin = new WaitWindow(false);
 			waitWin.Show();
+			System.Threading.Tasks.Task download;
 			using (var webClient = new WebClient())
 			{
-				// The download runs asynchronously while this loop pumps GTK events until the
-				// WebClient is no longer busy. A failed download is not detected here.
-				webClient.DownloadFileAsync(mediaUri, localUri.LocalPath);
-				while (webClient.IsBusy)
+				// The download runs asynchronously while this loop pumps GTK events until it has
+				// ended. A failed download is rethrown below, once the wait window is gone.
+				download = webClient.DownloadFileTaskAsync(mediaUri, localUri.LocalPath);
+				while (!download.IsCompleted)
 				{
 					while (Application.EventsPending())
 					{
@@ -862,6 +863,7 @@ namespace TorroRen.CMS
 				}
 			}
 			waitWin.Destroy();
+			download.GetAwaiter().GetResult();
 			return localUri;
 		}
 

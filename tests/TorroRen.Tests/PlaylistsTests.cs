@@ -150,7 +150,7 @@ namespace TorroRen.Tests
 		}
 
 		// Deleting a track removes it from the database and selects the next track; a typed duration is
-		// stored, text that is no duration changes nothing.
+		// stored, text that is no duration changes nothing; a track that cannot be downloaded is not added.
 		[Fact]
 		public void Track_DeletedAndDurationEdited()
 		{
@@ -187,6 +187,12 @@ namespace TorroRen.Tests
 				Call(tab, "OnDurationEdited", null, new EditedArgs { Args = new object[] { path, "00:01:30" } });
 				Call(tab, "OnDurationEdited", null, new EditedArgs { Args = new object[] { path, "полторы минуты" } });
 				Assert.Equal(90000, db.Designs.GetDesignsByBundle(bundleId).Single(d => d.URN == shown[1]).DurationMs);
+
+				// A track from a web address that cannot be fetched adds nothing.
+				tree.Selection.SelectIter(Row(tab, bundleId));
+				try { Call(tab, "ProcessGetUri", null, tree, new Uri(MediaServerUri + "/mediadata/" + Guid.NewGuid() + ".wav")); }
+				catch (TargetInvocationException) { }
+				Assert.Equal(2, db.Designs.GetDesignsByBundle(bundleId).Count());
 			}
 		}
 
