@@ -349,6 +349,8 @@ namespace TorroRen.Tests
 			using (var db = TestDb.Open())
 			{
 				var view = OpenCommander(db, Guid.NewGuid());
+				// The default layout, as when none was saved.
+				view.Columns = ColumnDataCore.ColumnsCreator.CreateColumns();
 				var tracks = Field<TreeView>(view, "treeTracksView");
 				var playlist = Field<TreeView>(view, "treePlaylistView");
 				try
