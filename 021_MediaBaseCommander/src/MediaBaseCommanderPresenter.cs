@@ -195,10 +195,7 @@ namespace MediaBaseCommander
 				_model.AddTrack(trackInfo);
 			}
 
-			_view.PlaylistTracks = _model.PlaylistTracks;
-			_view.TotalPlaylistTracksCount = _model.PlaylistTracks.Count.ToString();
-			var timeSpan = TimeSpan.FromMilliseconds(_model.PlaylistTracks.Sum(x => x.Duration.TotalMilliseconds));
-			_view.TotalPlaylistTracksDuration = FormatTimeSpan(timeSpan);
+			ShowPlaylistTracks();
 		}
 
 		private void ViewOnRaiseTracksRemoved(object sender, EventArgs<System.Collections.Generic.IEnumerable<TrackInfoCommanderDecorator>> eventArgs)
@@ -208,6 +205,14 @@ namespace MediaBaseCommander
 				_model.RemoveTrack(trackInfo);
 			}
 
+			ShowPlaylistTracks();
+		}
+
+		/// <summary>
+		/// Shows the model's playlist with its total count and duration.
+		/// </summary>
+		private void ShowPlaylistTracks()
+		{
 			_view.PlaylistTracks = _model.PlaylistTracks;
 			_view.TotalPlaylistTracksCount = _model.PlaylistTracks.Count.ToString();
 			var timeSpan = TimeSpan.FromMilliseconds(_model.PlaylistTracks.Sum(x => x.Duration.TotalMilliseconds));
