@@ -257,11 +257,6 @@ namespace BundleSettings
 
         #region Обновление свойств представления
 
-        private void RefreshTags()
-        {
-            _view.Tags = _model.Tags;
-        }
-
         private void RefreshView()
         {
             _view.PlaylistName = _model.Name;
